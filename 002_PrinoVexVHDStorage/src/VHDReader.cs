@@ -65,7 +65,7 @@ namespace PrinoVex.VHDStorage
 
         public VHDReader(StorageParams p_objStorageParams)
         {            
-            log4net.Config.DOMConfigurator.Configure();      
+            log4net.Config.XmlConfigurator.Configure();      
             _objStorageParams = p_objStorageParams;
 
             if (!Open()) throw new NotImplementedException(FilePath + " open error.");

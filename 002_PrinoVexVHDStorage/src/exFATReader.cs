@@ -12,10 +12,8 @@ namespace PrinoVex.VHDStorage
     using System.Resources;
     using System.Collections.Generic;
     using PrinoVex.VHDStorage.Core;
-    using PrinoVex.Storage.StoragePath;
     using PrinoVex.Storage.IO;
     using PrinoVex.IO;
-    using PrinoVex.IO.IOEvents;
     using VolumeBootRecord = PrinoVex.VHDStorage.Core.exFATStructure.VolumeBootRecord;
 
     #endregion

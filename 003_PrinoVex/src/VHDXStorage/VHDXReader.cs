@@ -11,7 +11,6 @@ using PrinoVex.VHDXEngine.Core;
 using TORTEZA.FileSystemItems;
 using StorageDAL;
 using TORTEZA.FileSystemReader;
-using TORTEZA.FileSystemReader.Base;
 
 
 using System.Reflection;
@@ -112,7 +111,7 @@ namespace PrinoVex.VHDXStorage
         #region Ctor
         public VHDXReader(StorageParams p_objStorageParams)
         {
-            log4net.Config.DOMConfigurator.Configure();
+            log4net.Config.XmlConfigurator.Configure();
 
             //Assign Storage param
             _objStorageParams = p_objStorageParams;

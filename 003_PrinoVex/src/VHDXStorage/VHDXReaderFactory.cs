@@ -3,13 +3,8 @@ using TORTEZA.Storage;
 using log4net;
 using PrinoVex.IO;
 using PrinoVex.VHDXEngine.Core;
-using PrinoVex.VHDXStorage.CDTEXTN;
 using PrinoVex.VHDXStorage.Core;
 using PrinoVex.VHDXStorage.Core.NTFSStructure;
-using PrinoVex.VHDXStorage.Data;
-using PrinoVex.VHDXStorage.Data.Core;
-using PrinoVex.VHDXStorage.IO;
-using PrinoVex.VHDXStorage.Properties;
 using System;
 using System.Runtime.CompilerServices;
 

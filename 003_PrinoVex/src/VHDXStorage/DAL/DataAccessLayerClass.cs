@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Data.SQLite;
 using System.IO;
 
-namespace PrinoVex.VHDXStorage.DAL
+namespace StorageDAL
 {
     /// <summary>
     /// Single shared SQLite access object for partition, file, folder and data-run records.

@@ -3,7 +3,7 @@ using System;
 using System.Runtime.CompilerServices;
 using System.IO;
 
-namespace PrinoVex.VHDXStorage.IO
+namespace PrinoVex.Storage.IO
 {
     /// <summary>
     /// Appends comma-separated rows to a report file, reopening the file for every row, so no

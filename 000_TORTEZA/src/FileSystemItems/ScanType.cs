@@ -1,0 +1,9 @@
+namespace TORTEZA.FileSystemItems
+{
+    public enum ScanType
+    {
+        NormalScan,
+        DeepScan,
+        FormattedScan
+    }
+}
