@@ -10,6 +10,7 @@ using PrinoVex.VHDXStorage.Core;
 using PrinoVex.VHDXEngine.Core;
 using TORTEZA.FileSystemItems;
 using StorageDAL;
+using PrinoVex.VHDStorage;
 using TORTEZA.FileSystemReader;
 
 
@@ -1853,7 +1854,7 @@ namespace PrinoVex.VHDXStorage
 
                         long lngOffset = (long)sysFileIOMonitor.CurrentSysFile.ReaderStream;
 
-                        bResult = ntfReader.CurrentSysStorageReaderInstance.Read(out p_btBuffer, lngOffset, 1024);
+                        bResult = this.GetDataBufferFromDiskOffset(lngOffset, out p_btBuffer, 1024);
 
                         IsRemoveSequenceNumber(ref p_btBuffer);
 
@@ -3055,7 +3056,7 @@ namespace PrinoVex.VHDXStorage
             bool result = false;
             List<long> lst_strayFileOffset = null;
 
-            VHDXReader vhdxReader = null;
+            IStorageReader vhdxReader = null;
 
             PartitionInfo partitionInfo = null;
 
