@@ -1,6 +1,7 @@
 using TORTEZA.FileSystemItems;
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.Data.SQLite;
 using System.IO;
 
@@ -14,6 +15,13 @@ namespace StorageDAL
         private static DataAccessLayerClass DALInstance;
 
         private SQLiteConnection _sqliteConnectionInstance;
+
+        private SQLiteTransaction _sqliteTransaction;
+
+        /// <summary>
+        /// True when the database named in the last CreateDataBase was already there.
+        /// </summary>
+        public bool m_isDataBaseExists;
 
         public const string DatabaseFileName = "SysData.sqlite";
 
@@ -43,21 +51,27 @@ namespace StorageDAL
         }
 
         /// <summary>
-        /// Creates a database
+        /// Creates the database of one reader's scan of one type, or opens it if it is already there
         /// </summary>
         /// <returns></returns>
-        public bool CreateDataBase()
+        public bool CreateDataBase(ScanType scanType, string readerId)
         {
             bool status = false;
 
+            //what the last database still holds in its transaction is kept
+            commitTransaction();
+
+            string databaseName = readerId + "_" + scanType.ToString() + "_" + DataAccessLayerClass.DatabaseFileName;
+
             //get the exact database file name
-            string databaseFileName = GetDataBaseFileName();
+            string databaseFileName = GetDataBaseFileName(databaseName);
 
             //check for the database existance
             bool dbExistenceStatus = File.Exists(databaseFileName);
+            m_isDataBaseExists = dbExistenceStatus;
 
             //create the connection instance used for the schema and later queries
-            _sqliteConnectionInstance = new SQLiteConnection(GetDatabaseConnectionString());
+            _sqliteConnectionInstance = new SQLiteConnection(GetDatabaseConnectionString(databaseName));
 
             //if db does not exist create the database file and create db schema
             if (!dbExistenceStatus)
@@ -85,12 +99,15 @@ namespace StorageDAL
         /// </summary>
         /// <param name="instance"></param>
         /// <returns></returns>
-        public bool Insert(object instance)
+        /// <param name="unused">The VHDX reader passes null.</param>
+        public bool Insert(object instance, object unused = null)
         {
             bool status = false;
 
             string transactionQuery = null;
             SQLiteCommand cmdDefinition = null;
+
+            beginTransaction();
 
             if (instance is PartitionInfo)
             {
@@ -123,6 +140,142 @@ namespace StorageDAL
             return status;
         }
 
+        /// <summary>
+        /// Inserts run inside a transaction until this commits it; the next insert starts another
+        /// </summary>
+        public void commitTransaction()
+        {
+            if (_sqliteTransaction != null)
+                _sqliteTransaction.Commit();
+            _sqliteTransaction = null;
+        }
+
+        private void beginTransaction()
+        {
+            if (_sqliteTransaction == null)
+                _sqliteTransaction = _sqliteConnectionInstance.BeginTransaction();
+        }
+
+        /// <summary>
+        /// Removes the file's rows (its node number in its reader) and their data runs
+        /// </summary>
+        /// <param name="unused">The VHDX reader passes null.</param>
+        public bool Delete(SysFile file, object unused = null)
+        {
+            beginTransaction();
+
+            SQLiteCommand command = new SQLiteCommand(GetQueryForDataRunChain("SELECT DataRunAttributeStartIndex FROM SysFile WHERE " + FileCondition + " AND IsDataResident = 0") +
+                "DELETE FROM DataRunAttribute WHERE StartIndex IN (SELECT RunIndex FROM Chain);" +
+                "DELETE FROM SysFile WHERE " + FileCondition, _sqliteConnectionInstance);
+            AddFileParameters(command, file.FileID, null, null);
+
+            return command.ExecuteNonQuery() > 0;
+        }
+
+        /// <summary>
+        /// Marks the folder as holding items; -100 ends the marking and commits it
+        /// </summary>
+        public bool InsertIntoFolderItem(long folderNodeNumber)
+        {
+            if (folderNodeNumber == -100)
+            {
+                commitTransaction();
+                return true;
+            }
+
+            beginTransaction();
+
+            SQLiteCommand command = new SQLiteCommand("UPDATE SysFolder SET ContainItems = 1 WHERE FolderNodeNumber = @FolderNodeNumber", _sqliteConnectionInstance);
+            command.Parameters.AddWithValue("@FolderNodeNumber", folderNodeNumber);
+
+            return command.ExecuteNonQuery() > 0;
+        }
+
+        #region Methods to read the scan back
+
+        // Rows hold the columns in the order the readers cast them: 0-16 as the SysFile table (16 ReaderStream), 17 the data-run start index as text
+        private const string SelectSysFileQuery = "SELECT ActualSize, Attributes, Created, IsDeleted, FileNodeNumber, ParentFolderNodeNumber, PartitionID, IFNULL(ReaderID, ''), " +
+            "IFNULL(FolderPath, ''), IsDataResident, LastAccess, Modified, IFNULL(Name, ''), DataRunAttributeStartIndex, IFNULL(ShortName, ''), SizeOnDisk, ReaderStream, " +
+            "IFNULL(CAST(DataRunAttributeStartIndex AS TEXT), '') FROM SysFile WHERE ";
+
+        // One file: its node number in its reader, and its path and partition when they are given
+        private const string FileCondition = "FileNodeNumber = @FileNodeNumber AND ReaderID = @ReaderID AND (@FolderPath IS NULL OR FolderPath = @FolderPath) AND (@PartitionID IS NULL OR PartitionID = @PartitionID)";
+
+        public DataSet getAllFoldersFromDatabase()
+        {
+            return GetDataSet(new SQLiteCommand("SELECT Attributes, Created, IsDeleted, FolderNodeNumber, ParentFolderNodeNumber, PartitionID, IFNULL(ReaderID, ''), IFNULL(FolderPath, ''), " +
+                "LastAccess, Modified, IFNULL(Name, ''), IFNULL(ShortName, ''), ContainItems FROM SysFolder", _sqliteConnectionInstance));
+        }
+
+        /// <summary>
+        /// The files whose parent is the folder, in the partition
+        /// </summary>
+        public DataSet getFolderFilesFromDataBase(FolderID folderID, string folderPath, string partitionIdOrOffset)
+        {
+            SQLiteCommand command = new SQLiteCommand(SelectSysFileQuery + "ParentFolderNodeNumber = @ParentFolderNodeNumber AND PartitionID = @PartitionID", _sqliteConnectionInstance);
+            command.Parameters.AddWithValue("@ParentFolderNodeNumber", folderID.FolderNodeNumber);
+            command.Parameters.AddWithValue("@PartitionID", partitionIdOrOffset);
+
+            return GetDataSet(command);
+        }
+
+        public DataSet getFileFromDataBase(FileID fileID)
+        {
+            return getFileFromDataBase(fileID, null, null);
+        }
+
+        public DataSet getFileFromDataBase(FileID fileID, string filePath)
+        {
+            return getFileFromDataBase(fileID, filePath, null);
+        }
+
+        public DataSet getFileFromDataBase(FileID fileID, string filePath, string partitionIdOrOffset)
+        {
+            SQLiteCommand command = new SQLiteCommand(SelectSysFileQuery + FileCondition, _sqliteConnectionInstance);
+            AddFileParameters(command, fileID, filePath, partitionIdOrOffset);
+
+            return GetDataSet(command);
+        }
+
+        /// <summary>
+        /// The runs of the file whose first run has that index, in order
+        /// </summary>
+        public DataSet getDataRunAttributesFromDataBase(string startIndex)
+        {
+            SQLiteCommand command = new SQLiteCommand(GetQueryForDataRunChain("@StartIndex") + "SELECT StartIndex, LogicalVCNOffsetInCluster, VCNOffset, LogicalClusterLength, ClusterLength, " +
+                "PreviousIndex, NextIndex, CAST(OffsetRealtiveToPreviousOperation AS BIGINT) FROM Chain JOIN DataRunAttribute ON StartIndex = RunIndex GROUP BY Position ORDER BY Position", _sqliteConnectionInstance);
+            command.Parameters.AddWithValue("@StartIndex", startIndex);
+
+            return GetDataSet(command);
+        }
+
+        /// <summary>
+        /// Chain(RunIndex, Position): the runs from each given first run on, each run's NextIndex naming the next (-1 after the last)
+        /// </summary>
+        private string GetQueryForDataRunChain(string firstRunIndexes)
+        {
+            return "WITH RECURSIVE Chain(RunIndex, Position) AS (SELECT StartIndex, 0 FROM DataRunAttribute WHERE StartIndex IN (" + firstRunIndexes + ") " +
+                "UNION SELECT DataRunAttribute.NextIndex, Chain.Position + 1 FROM DataRunAttribute JOIN Chain ON DataRunAttribute.StartIndex = Chain.RunIndex " +
+                "WHERE DataRunAttribute.NextIndex <> -1) ";
+        }
+
+        private void AddFileParameters(SQLiteCommand command, FileID fileID, string filePath, string partitionIdOrOffset)
+        {
+            command.Parameters.AddWithValue("@FileNodeNumber", fileID.FileNodeNumber);
+            command.Parameters.AddWithValue("@ReaderID", fileID.ParentFolderID.PartitionID.ReaderId);
+            command.Parameters.AddWithValue("@FolderPath", filePath);
+            command.Parameters.AddWithValue("@PartitionID", partitionIdOrOffset);
+        }
+
+        private DataSet GetDataSet(SQLiteCommand command)
+        {
+            DataSet dataSet = new DataSet();
+            new SQLiteDataAdapter(command).Fill(dataSet);
+            return dataSet;
+        }
+
+        #endregion
+
 
         #region Methods to create Tables
 
@@ -130,22 +283,22 @@ namespace StorageDAL
         /// Gets the complete path of the database file
         /// </summary>
         /// <returns></returns>
-        private string GetDataBaseFileName()
+        private string GetDataBaseFileName(string databaseName)
         {
             // Both this path and the connection string depend on the current working directory at
             // call time.
-            return Directory.GetCurrentDirectory() + "\\" + DataAccessLayerClass.DatabaseFileName;
+            return Path.Combine(Directory.GetCurrentDirectory(), databaseName);
         }
 
         /// <summary>
         /// Connection string of the database
         /// </summary>
         /// <returns></returns>
-        private string GetDatabaseConnectionString()
+        private string GetDatabaseConnectionString(string databaseName)
         {
             // The relative data source is resolved against the working directory, matching
             // GetDataBaseFileName.
-            return "Data Source=" + DataAccessLayerClass.DatabaseFileName + ";Version=3;";
+            return "Data Source=" + databaseName + ";Version=3;DateTimeFormat=CurrentCulture;";
         }
 
 
@@ -179,6 +332,12 @@ namespace StorageDAL
                 result = cmd.ExecuteNonQuery();
 
                 cmd = new SQLiteCommand(dra, _sqliteConnectionInstance);
+
+                result = cmd.ExecuteNonQuery();
+
+                //columns the readers read back that the tables above lack
+                cmd = new SQLiteCommand("ALTER TABLE SysFile ADD COLUMN ReaderStream BIGINT;" +
+                    "ALTER TABLE SysFolder ADD COLUMN ContainItems BOOLEAN DEFAULT 0", _sqliteConnectionInstance);
 
                 result = cmd.ExecuteNonQuery();
             }
@@ -340,11 +499,13 @@ namespace StorageDAL
         }
 
         /// <summary>
-        /// Returns null when the file's stream is not a list of data runs, and the command then
-        /// runs with no SQL text.
+        /// Inserts the file's data runs first; a file whose stream is not a list of data runs (a resident
+        /// NTFS file) keeps that stream, the offset of its data in its MFT record, as its start index.
         /// </summary>
         private string GetQueryForInsertSysFileTable(SysFile currentFile, SQLiteCommand command)
         {
+            object dataRunAttributeStartIndex = currentFile.VMReaderStream;
+
             if (currentFile.VMReaderStream != null && currentFile.VMReaderStream is List<DataRunAttribute>)
             {
                 List<DataRunAttribute> dataRunList = currentFile.VMReaderStream as List<DataRunAttribute>;
@@ -381,67 +542,67 @@ namespace StorageDAL
                     dataRunList[i].PreviousIndex = tempPrevIndex;
                     dataRunList[i].NextIndex = tempNextIndex;
 
-                    // The built SQL text is thrown away here, so the data runs get their links but
-                    // are not inserted.
-                    GetQueryForInsertDataRunAttributeTable(dataRunList[i]);
+                    Insert(dataRunList[i]);
                 }
 
-                command.Parameters.AddWithValue("@ActualSize", currentFile.ActualSize.ToString());
-                command.Parameters.AddWithValue("@Attributes", currentFile.Attributes.ToString());
-                // Dates are stored as text in the current culture's format.
-                command.Parameters.AddWithValue("@Created", currentFile.Created.ToString());
-                command.Parameters.AddWithValue("@IsDeleted", (currentFile.Deleted ? 1 : 0).ToString());
-                command.Parameters.AddWithValue("@FileNodeNumber", currentFile.FileID.FileNodeNumber.ToString());
-                command.Parameters.AddWithValue("@ParentFolderNodeNumber", currentFile.FileID.ParentFolderID.FolderNodeNumber.ToString());
-                command.Parameters.AddWithValue("@PartitionID", currentFile.FileID.ParentFolderID.PartitionID.PartitionIdOrOffset.ToString());
-                command.Parameters.AddWithValue("@ReaderID", currentFile.FileID.ParentFolderID.PartitionID.ReaderId);
-                command.Parameters.AddWithValue("@FolderPath", currentFile.FolderPath);
-                command.Parameters.AddWithValue("@IsDataResident", (currentFile.IsDataResident ? 1 : 0).ToString());
-                command.Parameters.AddWithValue("@LastAccess", currentFile.LastAccess.ToString());
-                command.Parameters.AddWithValue("@Modified", currentFile.Modified.ToString());
-                command.Parameters.AddWithValue("@Name", currentFile.Name);
                 // An empty run list makes this index throw ArgumentOutOfRangeException.
-                command.Parameters.AddWithValue("@DataRunAttributeStartIndex", dataRunList[0].Index.ToString());
-                command.Parameters.AddWithValue("@ShortName", currentFile.ShortName);
-                command.Parameters.AddWithValue("@SizeOnDisk", currentFile.SizeOnDisk.ToString());
-
-                return "INSERT INTO SysFile(" +
-                "ActualSize," +
-                "Attributes," +
-                "Created," +
-                "IsDeleted," +
-                "FileNodeNumber," +
-                "ParentFolderNodeNumber," +
-                "PartitionID," +
-                "ReaderID," +
-                "FolderPath," +
-                "IsDataResident," +
-                "LastAccess," +
-                "Modified," +
-                "Name," +
-                "DataRunAttributeStartIndex," +
-                "ShortName," +
-                "SizeOnDisk)" +
-                "VALUES(" +
-                    "@ActualSize," +
-                    "@Attributes," +
-                    "@Created," +
-                    "@IsDeleted," +
-                    "@FileNodeNumber," +
-                    "@ParentFolderNodeNumber," +
-                    "@PartitionID," +
-                    "@ReaderID," +
-                    "@FolderPath," +
-                    "@IsDataResident," +
-                    "@LastAccess," +
-                    "@Modified," +
-                    "@Name," +
-                    "@DataRunAttributeStartIndex," +
-                    "@ShortName," +
-                    "@SizeOnDisk)";
+                dataRunAttributeStartIndex = dataRunList[0].Index;
             }
-            else
-                return null;
+
+            command.Parameters.AddWithValue("@ActualSize", currentFile.ActualSize.ToString());
+            command.Parameters.AddWithValue("@Attributes", currentFile.Attributes.ToString());
+            // Dates are stored as text in the current culture's format.
+            command.Parameters.AddWithValue("@Created", currentFile.Created.ToString());
+            command.Parameters.AddWithValue("@IsDeleted", (currentFile.Deleted ? 1 : 0).ToString());
+            command.Parameters.AddWithValue("@FileNodeNumber", currentFile.FileID.FileNodeNumber.ToString());
+            command.Parameters.AddWithValue("@ParentFolderNodeNumber", currentFile.FileID.ParentFolderID.FolderNodeNumber.ToString());
+            command.Parameters.AddWithValue("@PartitionID", currentFile.FileID.ParentFolderID.PartitionID.PartitionIdOrOffset.ToString());
+            command.Parameters.AddWithValue("@ReaderID", currentFile.FileID.ParentFolderID.PartitionID.ReaderId);
+            command.Parameters.AddWithValue("@FolderPath", currentFile.FolderPath);
+            command.Parameters.AddWithValue("@IsDataResident", (currentFile.IsDataResident ? 1 : 0).ToString());
+            command.Parameters.AddWithValue("@LastAccess", currentFile.LastAccess.ToString());
+            command.Parameters.AddWithValue("@Modified", currentFile.Modified.ToString());
+            command.Parameters.AddWithValue("@Name", currentFile.Name);
+            command.Parameters.AddWithValue("@DataRunAttributeStartIndex", dataRunAttributeStartIndex);
+            command.Parameters.AddWithValue("@ShortName", currentFile.ShortName);
+            command.Parameters.AddWithValue("@SizeOnDisk", currentFile.SizeOnDisk.ToString());
+            command.Parameters.AddWithValue("@ReaderStream", currentFile.ReaderStream);
+
+            return "INSERT INTO SysFile(" +
+            "ActualSize," +
+            "Attributes," +
+            "Created," +
+            "IsDeleted," +
+            "FileNodeNumber," +
+            "ParentFolderNodeNumber," +
+            "PartitionID," +
+            "ReaderID," +
+            "FolderPath," +
+            "IsDataResident," +
+            "LastAccess," +
+            "Modified," +
+            "Name," +
+            "DataRunAttributeStartIndex," +
+            "ShortName," +
+            "SizeOnDisk)" +
+            "VALUES(" +
+                "@ActualSize," +
+                "@Attributes," +
+                "@Created," +
+                "@IsDeleted," +
+                "@FileNodeNumber," +
+                "@ParentFolderNodeNumber," +
+                "@PartitionID," +
+                "@ReaderID," +
+                "@FolderPath," +
+                "@IsDataResident," +
+                "@LastAccess," +
+                "@Modified," +
+                "@Name," +
+                "@DataRunAttributeStartIndex," +
+                "@ShortName," +
+                "@SizeOnDisk);" +
+            "UPDATE SysFile SET ReaderStream = @ReaderStream WHERE rowid = last_insert_rowid()";
         }
         #endregion
 
