@@ -17,7 +17,7 @@ namespace PrinoVex.VHDStorage
     public class FAT32Reader : IFileSystemReader
     {
 
-        private VHDReader _storageReaderInstance;
+        private TORTEZA.Storage.IStorageReader _storageReaderInstance;
         private PartitionInfo _currentPartitionInfo;
         private SysReader _sysStorageReaderInstance;
 
@@ -121,7 +121,7 @@ namespace PrinoVex.VHDStorage
         #endregion
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public FAT32Reader(VHDReader storageReaderInstance, PartitionInfo currentPartitionInfo, SysReader sysStorageReaderInstance)
+        public FAT32Reader(TORTEZA.Storage.IStorageReader storageReaderInstance, PartitionInfo currentPartitionInfo, SysReader sysStorageReaderInstance)
         {
             _storageReaderInstance = storageReaderInstance;
             _currentPartitionInfo = currentPartitionInfo;
@@ -1859,7 +1859,7 @@ namespace PrinoVex.VHDStorage
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal Boolean CloneReader(out VHDReader p_objStorageReader, out PartitionInfo p_objPartitionInfo, out SysReader p_objSysStorageReader)
+        internal Boolean CloneReader(out TORTEZA.Storage.IStorageReader p_objStorageReader, out PartitionInfo p_objPartitionInfo, out SysReader p_objSysStorageReader)
         {
             Boolean isSuccessful = false;
             p_objStorageReader = null;

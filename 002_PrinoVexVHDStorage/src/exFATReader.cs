@@ -25,7 +25,7 @@ namespace PrinoVex.VHDStorage
 	{
         #region Member Variable(s)
 
-        VHDReader _storageReaderInstance = null;
+        TORTEZA.Storage.IStorageReader _storageReaderInstance = null;
         PartitionInfo _currentPartitionInfo = null;
         SysReader _sysStorageReaderInstance = null;
         VolumeBootRecord? _volumeBootRecord = null;
@@ -150,7 +150,7 @@ namespace PrinoVex.VHDStorage
         /// Constructor
         /// </summary>
         public exFATReader(
-                            VHDReader storageReaderInstance,
+                            TORTEZA.Storage.IStorageReader storageReaderInstance,
                             PartitionInfo currentPartitionInfo,
                             SysReader sysStorageReaderInstance
                         )
@@ -2200,7 +2200,7 @@ namespace PrinoVex.VHDStorage
         /// <param name="p_objPartitionInfo"></param>
         /// <param name="p_objSysStorageReader"></param>
         /// <returns></returns>
-        internal bool CloneReader(out VHDReader p_objStorageReader, out PartitionInfo p_objPartitionInfo, out SysReader p_objSysStorageReader)
+        internal bool CloneReader(out TORTEZA.Storage.IStorageReader p_objStorageReader, out PartitionInfo p_objPartitionInfo, out SysReader p_objSysStorageReader)
         {
             bool operationResult = false;
             p_objStorageReader = null;
