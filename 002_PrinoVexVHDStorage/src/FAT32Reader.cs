@@ -709,19 +709,19 @@ namespace PrinoVex.VHDStorage
                     }
                     else
                     {
-                        index += FAT32Structure.FileEntrySize - 5;
+                        index += FAT32Structure.FileEntrySize - 21;
                         if (buffer[index] == 0x00)
                         {
                             break;
                         }
                         else if (buffer[index] == 0x08)
                         {
-                            index -= FAT32Structure.FileEntrySize - 5;
+                            index -= FAT32Structure.FileEntrySize - 21;
                             index += FAT32Structure.FileEntrySize;
                         }
                         else if ((buffer[index] & 0x0F) == 0x0F)
                         {
-                            index -= FAT32Structure.FileEntrySize - 5;
+                            index -= FAT32Structure.FileEntrySize - 21;
                             string sub = "";
                             if (name == null) name = "";
                             Byte[] subBuffer = new Byte[10];
@@ -750,7 +750,7 @@ namespace PrinoVex.VHDStorage
                             isRead = ReadDirectoryFromFATEntry(index, parentNodeNumber, buffer, isLongName, name, isDeleted);
                             isLongName = false;
                             name = null;
-                            index -= FAT32Structure.FileEntrySize - 5;
+                            index -= FAT32Structure.FileEntrySize - 21;
                             index += FAT32Structure.FileEntrySize;
                         }
                         else
@@ -758,7 +758,7 @@ namespace PrinoVex.VHDStorage
                             isRead = ReadFileFromFATEntry(index, parentNodeNumber, buffer, isLongName, name, isDeleted);
                             isLongName = false;
                             name = null;
-                            index -= FAT32Structure.FileEntrySize - 5;
+                            index -= FAT32Structure.FileEntrySize - 21;
                             index += FAT32Structure.FileEntrySize;
                         }
                     }
@@ -787,7 +787,7 @@ namespace PrinoVex.VHDStorage
         private Boolean ReadFileFromFATEntry(Int32 startIndex, Int64 parentNodeNumber, Byte[] buffer, Boolean isLongName, String name, Boolean isDeleted)
         {
             Boolean isFileRead = true;
-            startIndex -= FAT32Structure.FileEntrySize - 5;
+            startIndex -= FAT32Structure.FileEntrySize - 21;
             SysFile file = new SysFile();
             if (0xE5 == buffer[startIndex]) file.Deleted = true; else file.Deleted = isDeleted;
             file.FileID = new FileID();
@@ -830,7 +830,7 @@ namespace PrinoVex.VHDStorage
         private Boolean ReadDirectoryFromFATEntry(Int32 startIndex, Int64 parentNodeNumber, Byte[] buffer, Boolean isLongName, String name, Boolean isDeleted)
         {
             Boolean isDirectoryRead = true;
-            startIndex -= FAT32Structure.FileEntrySize - 5;
+            startIndex -= FAT32Structure.FileEntrySize - 21;
             SysFolder folder = new SysFolder();
             if (0xE5 == buffer[startIndex]) folder.Deleted = true; else folder.Deleted = isDeleted;
             try
@@ -1444,19 +1444,19 @@ namespace PrinoVex.VHDStorage
                     }
                     else
                     {
-                        index += FAT32Structure.FileEntrySize - 5;
+                        index += FAT32Structure.FileEntrySize - 21;
                         if (buffer[index] == 0x00)  //EmptyEntry
                         {
                             break;
                         }
                         else if (buffer[index] == 0x08)  //Volume Id
                         {
-                            index -= FAT32Structure.FileEntrySize - 5;
+                            index -= FAT32Structure.FileEntrySize - 21;
                             index += FAT32Structure.FileEntrySize;
                         }
                         else if ((buffer[index] & 0x0F) == 0x0F) //Long Entry
                         {
-                            index -= FAT32Structure.FileEntrySize - 5;
+                            index -= FAT32Structure.FileEntrySize - 21;
                             string sub = "";
                             if (name == null) name = "";
                             Byte[] subBuffer = new Byte[10];
@@ -1488,7 +1488,7 @@ namespace PrinoVex.VHDStorage
                                 isRead = ReadDirectoryFromFATEntryFormattedScan(index, parentNodeNumber, buffer, isLongName, name, isDeleted);
                                 isLongName = false;
                                 name = null;
-                                index -= FAT32Structure.FileEntrySize - 5;
+                                index -= FAT32Structure.FileEntrySize - 21;
                                 index += FAT32Structure.FileEntrySize;
                             }
                             catch (Exception)
@@ -1508,7 +1508,7 @@ namespace PrinoVex.VHDStorage
                             }
                             isLongName = false;
                             name = null;
-                            index -= FAT32Structure.FileEntrySize - 5;
+                            index -= FAT32Structure.FileEntrySize - 21;
                             index += FAT32Structure.FileEntrySize;
                         }
 
@@ -1540,7 +1540,7 @@ namespace PrinoVex.VHDStorage
         private Boolean ReadFileFromFATEntryFormattedScan(Int32 startIndex, Int64 parentNodeNumber, Byte[] buffer, Boolean isLongName, String name, Boolean isDeleted)
         {
             Boolean isFileRead = true;
-            startIndex -= FAT32Structure.FileEntrySize - 5;
+            startIndex -= FAT32Structure.FileEntrySize - 21;
             SysFile file = new SysFile();
             if (0xE5 == buffer[startIndex]) file.Deleted = true; else file.Deleted = isDeleted;
             file.FileID = new FileID();
@@ -1602,7 +1602,7 @@ namespace PrinoVex.VHDStorage
         private Boolean ReadDirectoryFromFATEntryFormattedScan(Int32 startIndex, Int64 parentNodeNumber, Byte[] buffer, Boolean isLongName, String name, Boolean isDeleted)
         {
             Boolean isDirectoryRead = true;
-            startIndex -= FAT32Structure.FileEntrySize - 5;
+            startIndex -= FAT32Structure.FileEntrySize - 21;
             SysFolder folder = new SysFolder();
             if (0xE5 == buffer[startIndex]) folder.Deleted = true; else folder.Deleted = isDeleted;
             //Setting parent folder ID
