@@ -2686,7 +2686,7 @@ namespace PrinoVex.VHDStorage
         }
 
         /// <summary>
-        /// Calculates the file data runs from the start cluster of the file, assuming contiguous clusters.
+        /// Calculates the file data runs from the start cluster of the file, through the FAT where the FAT links the cluster on, else to the next cluster (a contiguous file).
         /// </summary>
         /// <param name="currentFile">Contains the file whose ReaderStream holds the start cluster.</param>
         /// <param name="dataRuns">Contains the data list containing offset relative to volume of file chain cluster.</param>
@@ -2730,7 +2730,7 @@ namespace PrinoVex.VHDStorage
                     dataRuns = new List<DataRunAttribute>();
 
                 dataRuns.Add(run);
-                cluster = cluster + 1;
+                cluster = ReadNextClusterFromFAT(cluster, out uint nextCluster) && !IsClusterChainEnd(nextCluster) ? nextCluster : cluster + 1;
                 if (!operationResult)
                 {
                     break;
