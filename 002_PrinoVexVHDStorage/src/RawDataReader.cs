@@ -8,6 +8,7 @@ using System.Xml.Linq;
 using System.Runtime.CompilerServices;
 
 using TORTEZA.FileSystemItems;
+using TORTEZA.Storage;
 using Utilities;
 
 using log4net;
@@ -86,7 +87,7 @@ namespace PrinoVex.VHDStorage
         /// <param name="p_hashAllProcessedDiskOffsets">List of cluster offsets that have already been processed.</param>
         /// <returns>True if the file was generated properly, false for other scenarios.</returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static bool GenerateFileFromRawData(VHDReader p_sysStorageReaderInstance, long p_longClusterSize, long p_longOffset, out SysFile p_objFileFromRaw, ref int p_intFileTypeID, ref HashSet<long> p_hashAllProcessedDiskOffsets)
+        internal static bool GenerateFileFromRawData(IStorageReader p_sysStorageReaderInstance, long p_longClusterSize, long p_longOffset, out SysFile p_objFileFromRaw, ref int p_intFileTypeID, ref HashSet<long> p_hashAllProcessedDiskOffsets)
         {
             bool l_boolResult = false;
             long l_longRawDataEndOffset = -1;
@@ -281,7 +282,7 @@ namespace PrinoVex.VHDStorage
         /// <param name="p_hashAllProcessedDiskOffsets">List of cluster offsets that have already been processed</param>
         /// <returns>True if the file was generated properly, false for other scenarios</returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static bool ConstructRawOOXMLFiles(VHDReader p_sysStorageReaderInstance, long p_longOffset, long p_longClusterSize, ref int p_intFileTypeID, out long p_RawDataEndOffset, SysFile p_objRawFile, ref HashSet<long> p_hashAllProcessedDiskOffsets)
+        internal static bool ConstructRawOOXMLFiles(IStorageReader p_sysStorageReaderInstance, long p_longOffset, long p_longClusterSize, ref int p_intFileTypeID, out long p_RawDataEndOffset, SysFile p_objRawFile, ref HashSet<long> p_hashAllProcessedDiskOffsets)
         {
             p_RawDataEndOffset = -1;
             bool l_boolResult = false;
@@ -319,7 +320,7 @@ namespace PrinoVex.VHDStorage
         /// <param name="p_longEndOffset">End offset of the MSOffice file.</param>
         /// <returns>True if file to byte stream to DiskSector conversion successful.</returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static bool SaveOOXmlAsZip(VHDReader p_objSysStorageReader, long p_longOffset, long p_longClusteSize, long p_longEndOffset)
+        internal static bool SaveOOXmlAsZip(IStorageReader p_objSysStorageReader, long p_longOffset, long p_longClusteSize, long p_longEndOffset)
         {
             bool l_boolResult = false;
             byte[] l_byteDataBuffer = null;
@@ -531,7 +532,7 @@ namespace PrinoVex.VHDStorage
         /// <param name="p_hashAllProcessedDiskOffsets">List of cluster offsets that are already processed.</param>
         /// <returns>True if the MP3 file end for the input starting offset is recovered properly, false for other scenarios.</returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static bool ReadMP3File(VHDReader p_sysStorageInstance, long p_longOffset, long p_longClusterSize, int p_intFileTypeID, out long p_RawDataEndOffset, ref HashSet<long> p_hashAllProcessedDiskOffsets)
+        internal static bool ReadMP3File(IStorageReader p_sysStorageInstance, long p_longOffset, long p_longClusterSize, int p_intFileTypeID, out long p_RawDataEndOffset, ref HashSet<long> p_hashAllProcessedDiskOffsets)
         {
             p_RawDataEndOffset = -1;
             bool l_boolIsMoreClusterReadingNeeded = true;
@@ -648,7 +649,7 @@ namespace PrinoVex.VHDStorage
         /// <param name="p_hashAllProcessedDiskOffsets">List of cluster offsets that have already been processed.</param>
         /// <returns>True if file is recovered properly, false for other scenarios.</returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static bool ReadRIFFBasedFile(VHDReader p_sysStorageReaderInstance, long p_longOffset, long p_longClusterSize, SysFile p_objFileFromRaw, int p_intFileTypeID, ref HashSet<long> p_hashAllProcessedDiskOffsets)
+        internal static bool ReadRIFFBasedFile(IStorageReader p_sysStorageReaderInstance, long p_longOffset, long p_longClusterSize, SysFile p_objFileFromRaw, int p_intFileTypeID, ref HashSet<long> p_hashAllProcessedDiskOffsets)
         {
             bool l_boolResult = false;
             byte[] l_byteDataBuffer = null;
@@ -708,7 +709,7 @@ namespace PrinoVex.VHDStorage
         /// <param name="p_hashAllProcessedDiskOffsets">List of cluster offsets that have already been processed.</param>
         /// <returns>True if file is recovered properly, false for other scenarios.</returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static bool ReadBMPFile(VHDReader p_sysStorageReaderInstance, long p_longOffset, long p_longClusterSize, SysFile p_objFileFromRaw, int p_intFileTypeID, ref HashSet<long> p_hashAllProcessedDiskOffsets)
+        internal static bool ReadBMPFile(IStorageReader p_sysStorageReaderInstance, long p_longOffset, long p_longClusterSize, SysFile p_objFileFromRaw, int p_intFileTypeID, ref HashSet<long> p_hashAllProcessedDiskOffsets)
         {
             bool l_boolResult = false;
             byte[] l_byteDataBuffer = null;
@@ -771,7 +772,7 @@ namespace PrinoVex.VHDStorage
         /// <param name="p_hashAllProcessedDiskOffsets">List of cluster offsets that have already been processed.</param>
         /// <returns>True if file is recovered properly, false for other scenarios.</returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static bool ReadPSTFile(VHDReader p_sysStorageReaderInstance, long p_longOffset, long p_longClusterSize, SysFile p_objFileFromRaw, int p_intFileTypeID, ref HashSet<long> p_hashAllProcessedDiskOffsets)
+        internal static bool ReadPSTFile(IStorageReader p_sysStorageReaderInstance, long p_longOffset, long p_longClusterSize, SysFile p_objFileFromRaw, int p_intFileTypeID, ref HashSet<long> p_hashAllProcessedDiskOffsets)
         {
             bool l_boolResult = false;
             byte[] l_byteDataBuffer = null;
@@ -835,7 +836,7 @@ namespace PrinoVex.VHDStorage
         /// <param name="p_hashAllProcessedDiskOffsets">List of cluster offsets that have already been processed.</param>
         /// <returns>True if file is recovered properly, false for other scenarios.</returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static bool ReadMRWFile(VHDReader p_sysStorageReaderInstance, long p_longOffset, long p_longClusterSize, SysFile p_objFileFromRaw, int p_intFileTypeID, ref HashSet<long> p_hashAllProcessedDiskOffsets)
+        internal static bool ReadMRWFile(IStorageReader p_sysStorageReaderInstance, long p_longOffset, long p_longClusterSize, SysFile p_objFileFromRaw, int p_intFileTypeID, ref HashSet<long> p_hashAllProcessedDiskOffsets)
         {
             bool l_boolResult = false;
             byte[] l_byteDataBuffer = null;
@@ -908,7 +909,7 @@ namespace PrinoVex.VHDStorage
         /// <param name="p_hashAllProcessedDiskOffsets">List of cluster offsets that have already been processed.</param>
         /// <returns>True if file is recovered properly, false for other scenarios.</returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static bool ReadANIFile(VHDReader p_sysStorageReaderInstance, long p_longOffset, long p_longClusterSize, SysFile p_objFileFromRaw, int p_intFileTypeID, ref HashSet<long> p_hashAllProcessedDiskOffsets)
+        internal static bool ReadANIFile(IStorageReader p_sysStorageReaderInstance, long p_longOffset, long p_longClusterSize, SysFile p_objFileFromRaw, int p_intFileTypeID, ref HashSet<long> p_hashAllProcessedDiskOffsets)
         {
             bool l_boolResult = false;
             byte[] l_byteDataBuffer = null;
@@ -970,7 +971,7 @@ namespace PrinoVex.VHDStorage
         /// <param name="p_hashAllProcessedDiskOffsets">List of cluster offsets that have already been processed.</param>
         /// <returns>True if file is recovered properly, false for other scenarios.</returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static bool ReadAUFile(VHDReader p_sysStorageReaderInstance, long p_longOffset, long p_longClusterSize, SysFile p_objFileFromRaw, int p_intFileTypeID, ref HashSet<long> p_hashAllProcessedDiskOffsets)
+        internal static bool ReadAUFile(IStorageReader p_sysStorageReaderInstance, long p_longOffset, long p_longClusterSize, SysFile p_objFileFromRaw, int p_intFileTypeID, ref HashSet<long> p_hashAllProcessedDiskOffsets)
         {
             bool l_boolResult = false;
             byte[] l_byteDataBuffer = null;
@@ -1034,7 +1035,7 @@ namespace PrinoVex.VHDStorage
         /// <param name="p_hashAllProcessedDiskOffsets">List of cluster offsets that have already been processed.</param>
         /// <returns>True if file is recovered properly, false for other scenarios.</returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static bool ReadSWFFile(VHDReader p_sysStorageReaderInstance, long p_longOffset, long p_longClusterSize, SysFile p_objFileFromRaw, int p_intFileTypeID, ref HashSet<long> p_hashAllProcessedDiskOffsets)
+        internal static bool ReadSWFFile(IStorageReader p_sysStorageReaderInstance, long p_longOffset, long p_longClusterSize, SysFile p_objFileFromRaw, int p_intFileTypeID, ref HashSet<long> p_hashAllProcessedDiskOffsets)
         {
             bool l_boolResult = false;
             byte[] l_byteDataBuffer = null;
@@ -1097,7 +1098,7 @@ namespace PrinoVex.VHDStorage
         /// <param name="p_hashAllProcessedDiskOffsets">List of cluster offsets that have already been processed.</param>
         /// <returns>True if file is recovered properly, false for other scenarios.</returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static bool ReadAIFFFile(VHDReader p_sysStorageReaderInstance, long p_longOffset, long p_longClusterSize, SysFile p_objFileFromRaw, int p_intFileTypeID, ref HashSet<long> p_hashAllProcessedDiskOffsets)
+        internal static bool ReadAIFFFile(IStorageReader p_sysStorageReaderInstance, long p_longOffset, long p_longClusterSize, SysFile p_objFileFromRaw, int p_intFileTypeID, ref HashSet<long> p_hashAllProcessedDiskOffsets)
         {
             bool l_boolResult = false;
             byte[] l_byteDataBuffer = null;
@@ -1155,7 +1156,7 @@ namespace PrinoVex.VHDStorage
         /// <param name="p_hashAllProcessedDiskOffsets">List of cluster offsets that have already been processed.</param>
         /// <returns>True if file is recovered properly, false for other scenarios.</returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static bool ReadCDRFile(VHDReader p_sysStorageReaderInstance, long p_longOffset, long p_longClusterSize, SysFile p_objFileFromRaw, int p_intFileTypeID, ref HashSet<long> p_hashAllProcessedDiskOffsets)
+        internal static bool ReadCDRFile(IStorageReader p_sysStorageReaderInstance, long p_longOffset, long p_longClusterSize, SysFile p_objFileFromRaw, int p_intFileTypeID, ref HashSet<long> p_hashAllProcessedDiskOffsets)
         {
             bool l_boolResult = false;
             byte[] l_byteDataBuffer = null;
@@ -1217,7 +1218,7 @@ namespace PrinoVex.VHDStorage
         /// <param name="p_hashAllProcessedDiskOffsets">List of cluster offsets that have already been processed.</param>
         /// <returns>True if file is recovered properly, false for other scenarios.</returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static bool ReadVQFFile(VHDReader p_sysStorageReaderInstance, long p_longOffset, long p_longClusterSize, SysFile p_objFileFromRaw, int p_intFileTypeID, ref HashSet<long> p_hashAllProcessedDiskOffsets)
+        internal static bool ReadVQFFile(IStorageReader p_sysStorageReaderInstance, long p_longOffset, long p_longClusterSize, SysFile p_objFileFromRaw, int p_intFileTypeID, ref HashSet<long> p_hashAllProcessedDiskOffsets)
         {
             bool l_boolResult = false;
             byte[] l_byteDataBuffer = null;
@@ -1289,7 +1290,7 @@ namespace PrinoVex.VHDStorage
         /// <param name="p_hashAllProcessedDiskOffsets">List of cluster offsets that have already been processed.</param>
         /// <returns>True if file is recovered properly, false for other scenarios.</returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static bool ReadISOFile(VHDReader p_sysStorageReaderInstance, long p_longOffset, long p_longClusterSize, SysFile p_objFileFromRaw, int p_intFileTypeID, ref HashSet<long> p_hashAllProcessedDiskOffsets)
+        internal static bool ReadISOFile(IStorageReader p_sysStorageReaderInstance, long p_longOffset, long p_longClusterSize, SysFile p_objFileFromRaw, int p_intFileTypeID, ref HashSet<long> p_hashAllProcessedDiskOffsets)
         {
             bool l_boolResult = false;
             byte[] l_byteDataBuffer = null;
@@ -1352,7 +1353,7 @@ namespace PrinoVex.VHDStorage
         /// <param name="p_hashAllProcessedDiskOffsets">List of cluster offsets that have already been processed.</param>
         /// <returns>True if file is recovered properly, false for other scenarios.</returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static bool ReadRAFile(VHDReader p_sysStorageReaderInstance, long p_longOffset, long p_longClusterSize, SysFile p_objFileFromRaw, int p_intFileTypeID, ref HashSet<long> p_hashAllProcessedDiskOffsets)
+        internal static bool ReadRAFile(IStorageReader p_sysStorageReaderInstance, long p_longOffset, long p_longClusterSize, SysFile p_objFileFromRaw, int p_intFileTypeID, ref HashSet<long> p_hashAllProcessedDiskOffsets)
         {
             bool l_boolResult = false;
             byte[] l_byteDataBuffer = null;
@@ -1427,7 +1428,7 @@ namespace PrinoVex.VHDStorage
         /// <param name="p_hashAllProcessedDiskOffsets">List of cluster offsets that have already been processed.</param>
         /// <returns>True if file is recovered properly, false for other scenarios.</returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static bool Read7ZFile(VHDReader p_sysStorageReaderInstance, long p_longOffset, long p_longClusterSize, SysFile p_objFileFromRaw, int p_intFileTypeID, ref HashSet<long> p_hashAllProcessedDiskOffsets)
+        internal static bool Read7ZFile(IStorageReader p_sysStorageReaderInstance, long p_longOffset, long p_longClusterSize, SysFile p_objFileFromRaw, int p_intFileTypeID, ref HashSet<long> p_hashAllProcessedDiskOffsets)
         {
             bool l_boolResult = false;
             byte[] l_byteDataBuffer = null;
@@ -1490,7 +1491,7 @@ namespace PrinoVex.VHDStorage
         /// <param name="p_hashAllProcessedDiskOffsets">List of cluster offsets that have already been processed.</param>
         /// <returns>True if file is recovered properly, false for other scenarios.</returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static bool ReadRPMFile(VHDReader p_sysStorageReaderInstance, long p_longOffset, long p_longClusterSize, SysFile p_objFileFromRaw, int p_intFileTypeID, ref HashSet<long> p_hashAllProcessedDiskOffsets)
+        internal static bool ReadRPMFile(IStorageReader p_sysStorageReaderInstance, long p_longOffset, long p_longClusterSize, SysFile p_objFileFromRaw, int p_intFileTypeID, ref HashSet<long> p_hashAllProcessedDiskOffsets)
         {
             bool l_boolResult = false;
             byte[] l_byteDataBuffer = null;
@@ -1554,7 +1555,7 @@ namespace PrinoVex.VHDStorage
         /// <param name="p_hashAllProcessedDiskOffsets">List of cluster offsets that have already been processed.</param>
         /// <returns>True if file is recovered properly, false for other scenarios.</returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static bool ReadSQLITEFile(VHDReader p_sysStorageReaderInstance, long p_longOffset, long p_longClusterSize, SysFile p_objFileFromRaw, int p_intFileTypeID, ref HashSet<long> p_hashAllProcessedDiskOffsets)
+        internal static bool ReadSQLITEFile(IStorageReader p_sysStorageReaderInstance, long p_longOffset, long p_longClusterSize, SysFile p_objFileFromRaw, int p_intFileTypeID, ref HashSet<long> p_hashAllProcessedDiskOffsets)
         {
             bool l_boolResult = false;
             byte[] l_byteDataBuffer = null;
@@ -1616,7 +1617,7 @@ namespace PrinoVex.VHDStorage
         /// <param name="p_hashAllProcessedDiskOffsets">List of cluster offsets that have already been processed.</param>
         /// <returns>True if file is recovered properly, false for other scenarios.</returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static bool ReadNSFFile(VHDReader p_sysStorageReaderInstance, long p_longOffset, long p_longClusterSize, SysFile p_objFileFromRaw, int p_intFileTypeID, ref HashSet<long> p_hashAllProcessedDiskOffsets)
+        internal static bool ReadNSFFile(IStorageReader p_sysStorageReaderInstance, long p_longOffset, long p_longClusterSize, SysFile p_objFileFromRaw, int p_intFileTypeID, ref HashSet<long> p_hashAllProcessedDiskOffsets)
         {
             bool l_boolResult = false;
             byte[] l_byteDataBuffer = null;
@@ -1678,7 +1679,7 @@ namespace PrinoVex.VHDStorage
         /// <param name="p_hashAllProcessedDiskOffsets">List of cluster offsets that have already been processed.</param>
         /// <returns>True if file is recovered properly, false for other scenarios.</returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static bool ReadMKVFile(VHDReader p_sysStorageReaderInstance, long p_longOffset, long p_longClusterSize, SysFile p_objFileFromRaw, int p_intFileTypeID, ref HashSet<long> p_hashAllProcessedDiskOffsets)
+        internal static bool ReadMKVFile(IStorageReader p_sysStorageReaderInstance, long p_longOffset, long p_longClusterSize, SysFile p_objFileFromRaw, int p_intFileTypeID, ref HashSet<long> p_hashAllProcessedDiskOffsets)
         {
             bool l_boolResult = false;
             byte[] l_byteDataBuffer = null;
@@ -1755,7 +1756,7 @@ namespace PrinoVex.VHDStorage
         /// <param name="p_hashAllProcessedDiskOffsets"> List of cluster offsets that have already been processed.</param>
         /// <returns>True if the office file is recovered completely, false for other scenarios</returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static bool ConstructRawOfficeFiles(VHDReader p_sysStorageReaderInstance, long p_longOffset, long p_longClusterSize, out long f_longRawDataEnd, ref int p_intFileTypeID, SysFile p_objFileFromRaw, ref HashSet<long> p_hashAllProcessedDiskOffsets)
+        internal static bool ConstructRawOfficeFiles(IStorageReader p_sysStorageReaderInstance, long p_longOffset, long p_longClusterSize, out long f_longRawDataEnd, ref int p_intFileTypeID, SysFile p_objFileFromRaw, ref HashSet<long> p_hashAllProcessedDiskOffsets)
         {
             bool l_boolResult = false;
             string l_strAuthor = string.Empty;
@@ -1792,7 +1793,7 @@ namespace PrinoVex.VHDStorage
         /// <param name="p_strOfficeApp">Name of the application OFFICE FILE belongs to.</param>
         /// <returns>True if file is recovered properly, false for other scenarios.</returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private static bool ReadRawOffice97_2003Files(VHDReader p_sysStorageReaderInstance, long p_intOffset, long p_longClusterSize, out long p_longRawDataEndOffset, out string p_strFileAuthor, out string p_strOfficeApp)
+        private static bool ReadRawOffice97_2003Files(IStorageReader p_sysStorageReaderInstance, long p_intOffset, long p_longClusterSize, out long p_longRawDataEndOffset, out string p_strFileAuthor, out string p_strOfficeApp)
         {
             p_longRawDataEndOffset = 0;
             p_strFileAuthor = string.Empty;
@@ -1838,7 +1839,7 @@ namespace PrinoVex.VHDStorage
         /// <param name="p_PropertyStreamLenght">Offset for [SummaryInformation] PropertyStream within the OUT PARAM.</param>
         /// <returns>True if CFDE entry is located properly, false for other scenarios</returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private static bool ParseCompoundFileDirectoryEntry(VHDReader p_sysStorageReaderInstance, long Offset, int p_longClusterSize, out int p_PropertyStreamOffset, out long p_PropertyStreamLenght)
+        private static bool ParseCompoundFileDirectoryEntry(IStorageReader p_sysStorageReaderInstance, long Offset, int p_longClusterSize, out int p_PropertyStreamOffset, out long p_PropertyStreamLenght)
         {
             p_PropertyStreamLenght = 0;
             p_PropertyStreamOffset = 0;
@@ -1892,7 +1893,7 @@ namespace PrinoVex.VHDStorage
         /// <param name="p_strOfficeApp">OUT PARAM -->  Application in which the file was created</param>
         /// <returns>True if author and App was found, false for other scenarios</returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private static bool ParsePropertySetStream(VHDReader p_sysStorageReaderInstance, long p_longPropertySetOffset, long p_longPropertyStreamLength, out string p_strAuthor, out string p_strOfficeApp)
+        private static bool ParsePropertySetStream(IStorageReader p_sysStorageReaderInstance, long p_longPropertySetOffset, long p_longPropertyStreamLength, out string p_strAuthor, out string p_strOfficeApp)
         {
             p_strAuthor = string.Empty;
             p_strOfficeApp = string.Empty;
@@ -1982,7 +1983,7 @@ namespace PrinoVex.VHDStorage
         /// <param name="p_hashAllProcessedDiskOffsets">List of cluster offsets that have already been processed.</param>
         /// <returns>True if file is recovered properly, false for other scenarios.</returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static bool ReadTIFFBFile(VHDReader p_sysStorageReaderInstance, long p_longOffset, long p_longClusterSize, SysFile p_objFileFromRaw, int p_intFileTypeID, ref HashSet<long> p_hashAllProcessedDiskOffsets)
+        internal static bool ReadTIFFBFile(IStorageReader p_sysStorageReaderInstance, long p_longOffset, long p_longClusterSize, SysFile p_objFileFromRaw, int p_intFileTypeID, ref HashSet<long> p_hashAllProcessedDiskOffsets)
         {
             bool l_boolResult = false;
             byte[] l_byteDataBuffer = null;
@@ -2127,7 +2128,7 @@ namespace PrinoVex.VHDStorage
         /// <param name="p_hashAllProcessedDiskOffsets">List of cluster offsets that have already been processed.</param>
         /// <returns>True if file is recovered properly, false for other scenarios.</returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static bool ReadTIFFLFile(VHDReader p_sysStorageReaderInstance, long p_longOffset, long p_longClusterSize, SysFile p_objFileFromRaw, int p_intFileTypeID, ref HashSet<long> p_hashAllProcessedDiskOffsets)
+        internal static bool ReadTIFFLFile(IStorageReader p_sysStorageReaderInstance, long p_longOffset, long p_longClusterSize, SysFile p_objFileFromRaw, int p_intFileTypeID, ref HashSet<long> p_hashAllProcessedDiskOffsets)
         {
             bool l_boolResult = false;
             byte[] l_byteDataBuffer = null;
@@ -2251,7 +2252,7 @@ namespace PrinoVex.VHDStorage
         /// <param name="p_hashAllProcessedDiskOffsets">List of cluster offsets that have already been processed.</param>
         /// <returns>True if file is recovered properly, false for other scenarios.</returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static bool ReadCR2BFile(VHDReader p_sysStorageReaderInstance, long p_longOffset, long p_longClusterSize, SysFile p_objFileFromRaw, int p_intFileTypeID, ref HashSet<long> p_hashAllProcessedDiskOffsets)
+        internal static bool ReadCR2BFile(IStorageReader p_sysStorageReaderInstance, long p_longOffset, long p_longClusterSize, SysFile p_objFileFromRaw, int p_intFileTypeID, ref HashSet<long> p_hashAllProcessedDiskOffsets)
         {
             bool l_boolResult = false;
             byte[] l_byteDataBuffer = null;
@@ -2340,7 +2341,7 @@ namespace PrinoVex.VHDStorage
         /// <param name="p_hashAllProcessedDiskOffsets">List of cluster offsets that have already been processed.</param>
         /// <returns>True if file is recovered properly, false for other scenarios.</returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static bool ReadCR2LFile(VHDReader p_sysStorageReaderInstance, long p_longOffset, long p_longClusterSize, SysFile p_objFileFromRaw, int p_intFileTypeID, ref HashSet<long> p_hashAllProcessedDiskOffsets)
+        internal static bool ReadCR2LFile(IStorageReader p_sysStorageReaderInstance, long p_longOffset, long p_longClusterSize, SysFile p_objFileFromRaw, int p_intFileTypeID, ref HashSet<long> p_hashAllProcessedDiskOffsets)
         {
             bool l_boolResult = false;
             byte[] l_byteDataBuffer = null;
@@ -2429,7 +2430,7 @@ namespace PrinoVex.VHDStorage
         /// <param name="p_hashAllProcessedDiskOffsets">List of cluster offsets that have already been processed.</param>
         /// <returns>True if file is recovered properly, false for other scenarios.</returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static bool ReadDBXFile(VHDReader p_sysStorageReaderInstance, long p_longOffset, long p_longClusterSize, SysFile p_objFileFromRaw, int p_intFileTypeID, ref HashSet<long> p_hashAllProcessedDiskOffsets)
+        internal static bool ReadDBXFile(IStorageReader p_sysStorageReaderInstance, long p_longOffset, long p_longClusterSize, SysFile p_objFileFromRaw, int p_intFileTypeID, ref HashSet<long> p_hashAllProcessedDiskOffsets)
         {
             bool l_boolResult = false;
             byte[] l_byteDataBuffer = null;
@@ -2489,7 +2490,7 @@ namespace PrinoVex.VHDStorage
         /// <param name="p_hashAllProcessedDiskOffsets">List of cluster offsets that have already been processed.</param>
         /// <returns>True if file is recovered properly, false for other scenarios.</returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static bool ReadICOFile(VHDReader p_sysStorageReaderInstance, long p_longOffset, long p_longClusterSize, SysFile p_objFileFromRaw, int p_intFileTypeID, ref HashSet<long> p_hashAllProcessedDiskOffsets)
+        internal static bool ReadICOFile(IStorageReader p_sysStorageReaderInstance, long p_longOffset, long p_longClusterSize, SysFile p_objFileFromRaw, int p_intFileTypeID, ref HashSet<long> p_hashAllProcessedDiskOffsets)
         {
             bool l_boolResult = false;
             byte[] l_byteDataBuffer = null;
@@ -2529,7 +2530,7 @@ namespace PrinoVex.VHDStorage
         /// <param name="p_hashAllProcessedDiskOffsets">List of cluster offsets that have already been processed.</param>
         /// <returns>True if file is recovered properly, false for other scenarios.</returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static bool ReadRAFFile(VHDReader p_sysStorageReaderInstance, long p_longOffset, long p_longClusterSize, SysFile p_objFileFromRaw, int p_intFileTypeID, ref HashSet<long> p_hashAllProcessedDiskOffsets)
+        internal static bool ReadRAFFile(IStorageReader p_sysStorageReaderInstance, long p_longOffset, long p_longClusterSize, SysFile p_objFileFromRaw, int p_intFileTypeID, ref HashSet<long> p_hashAllProcessedDiskOffsets)
         {
             bool l_boolResult = false;
             byte[] l_byteDataBuffer = null;
@@ -2569,7 +2570,7 @@ namespace PrinoVex.VHDStorage
         /// <param name="p_hashAllProcessedDiskOffsets">List of cluster offsets that have already been processed.</param>
         /// <returns>True if file is recovered properly, false for other scenarios.</returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static bool ReadPATFile(VHDReader p_sysStorageReaderInstance, long p_longOffset, long p_longClusterSize, SysFile p_objFileFromRaw, int p_intFileTypeID, ref HashSet<long> p_hashAllProcessedDiskOffsets)
+        internal static bool ReadPATFile(IStorageReader p_sysStorageReaderInstance, long p_longOffset, long p_longClusterSize, SysFile p_objFileFromRaw, int p_intFileTypeID, ref HashSet<long> p_hashAllProcessedDiskOffsets)
         {
             bool l_boolResult = false;
             byte[] l_byteDataBuffer = null;
@@ -2625,7 +2626,7 @@ namespace PrinoVex.VHDStorage
         /// <param name="p_hashAllProcessedDiskOffsets">List of cluster offsets that have already been processed.</param>
         /// <returns>True if file is recovered properly, false for other scenarios.</returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static bool ReadCABFile(VHDReader p_sysStorageReaderInstance, long p_longOffset, long p_longClusterSize, SysFile p_objFileFromRaw, int p_intFileTypeID, ref HashSet<long> p_hashAllProcessedDiskOffsets)
+        internal static bool ReadCABFile(IStorageReader p_sysStorageReaderInstance, long p_longOffset, long p_longClusterSize, SysFile p_objFileFromRaw, int p_intFileTypeID, ref HashSet<long> p_hashAllProcessedDiskOffsets)
         {
             bool l_boolResult = false;
             byte[] l_byteDataBuffer = null;
@@ -2676,7 +2677,7 @@ namespace PrinoVex.VHDStorage
         /// <param name="p_hashAllProcessedDiskOffsets">List of cluster offsets that have already been processed.</param>
         /// <returns>True if the bpund croding has been done properly with the trailer signature, false for other scenarios</returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static bool ValidateFileBounds(VHDReader p_sysStorageReaderInstance, long p_intOffset, long p_intClusterSize, int p_intFileTypeID, out long p_RawDataEndOffset, ref HashSet<long> p_hashAllProcessedDiskOffsets)
+        internal static bool ValidateFileBounds(IStorageReader p_sysStorageReaderInstance, long p_intOffset, long p_intClusterSize, int p_intFileTypeID, out long p_RawDataEndOffset, ref HashSet<long> p_hashAllProcessedDiskOffsets)
         {
             p_RawDataEndOffset = -1;
             bool l_boolResult = false;

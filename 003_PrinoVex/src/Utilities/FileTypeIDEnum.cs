@@ -18,16 +18,29 @@ namespace Utilities
         /// <summary>
         /// Extensions of the types whose names cannot be the enum member's name because they start with a digit.
         /// </summary>
-        public static Dictionary<int, string> FileTypeStartingWithNumber = new Dictionary<int, string>();
+        public static Dictionary<int, string> FileTypeStartingWithNumber = new Dictionary<int, string>
+        {
+            { (int)FileType.P7Z, "7Z" }
+        };
 
         /// <summary>
         /// Extensions of the types that share one extension.
         /// </summary>
-        public static Dictionary<int, string> ConflictSameFileExtension = new Dictionary<int, string>();
+        public static Dictionary<int, string> ConflictSameFileExtension = new Dictionary<int, string>
+        {
+            { (int)FileType.TIFFI, "TIF" }, { (int)FileType.TIFFI2, "TIF" }, { (int)FileType.TIFFI3, "TIF" },
+            { (int)FileType.TIFFm, "TIF" }, { (int)FileType.TIFFm2, "TIF" }, { (int)FileType.TIFFm3, "TIF" },
+            { (int)FileType.CR2B, "CR2" }, { (int)FileType.CR2L, "CR2" }
+        };
 
         /// <summary>
         /// The id under which the carved files of the types that share an extension are grouped.
         /// </summary>
-        public static Dictionary<int, int> ResolveFolderCreationProblem = new Dictionary<int, int>();
+        public static Dictionary<int, int> ResolveFolderCreationProblem = new Dictionary<int, int>
+        {
+            { (int)FileType.TIFFI, (int)FileType.TIFFI }, { (int)FileType.TIFFI2, (int)FileType.TIFFI }, { (int)FileType.TIFFI3, (int)FileType.TIFFI },
+            { (int)FileType.TIFFm, (int)FileType.TIFFI }, { (int)FileType.TIFFm2, (int)FileType.TIFFI }, { (int)FileType.TIFFm3, (int)FileType.TIFFI },
+            { (int)FileType.CR2B, (int)FileType.CR2B }, { (int)FileType.CR2L, (int)FileType.CR2B }
+        };
     }
 }
