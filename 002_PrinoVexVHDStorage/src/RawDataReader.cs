@@ -349,7 +349,7 @@ namespace PrinoVex.VHDStorage
             bool l_boolIsCompleted = false;
             try
             {
-                string l_strExtractedOOXMLContentXMLPath = p_strXMLDirectory + "\\" + Common.OOXMLContentTypeName;
+                string l_strExtractedOOXMLContentXMLPath = Path.Combine(p_strXMLDirectory, Common.OOXMLContentTypeName);
                 if (File.Exists(l_strExtractedOOXMLContentXMLPath))
                 {
                     XmlReaderSettings l_xmlReaderSettings = new XmlReaderSettings { DtdProcessing = DtdProcessing.Ignore, XmlResolver = null };
@@ -454,14 +454,14 @@ namespace PrinoVex.VHDStorage
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static string GetTemporaryArchivePath()
         {
-            string l_strTemporaryOOXmlArchiveDirectory = Environment.CurrentDirectory + "\\" + "Temp";
+            string l_strTemporaryOOXmlArchiveDirectory = Path.Combine(Environment.CurrentDirectory, "Temp");
             string l_strTemporaryOOXmlArchiveName = "Temp.zip";
-            string l_strNewArchiveFile = l_strTemporaryOOXmlArchiveDirectory + "\\" + l_strTemporaryOOXmlArchiveName;
+            string l_strNewArchiveFile = Path.Combine(l_strTemporaryOOXmlArchiveDirectory, l_strTemporaryOOXmlArchiveName);
             if (!Directory.Exists(l_strTemporaryOOXmlArchiveDirectory))
             {
                 Directory.CreateDirectory(l_strTemporaryOOXmlArchiveDirectory);
             }
-            return (l_strTemporaryOOXmlArchiveDirectory + "\\" + l_strTemporaryOOXmlArchiveName);
+            return (Path.Combine(l_strTemporaryOOXmlArchiveDirectory, l_strTemporaryOOXmlArchiveName));
         }
         /// <summary>
         /// Retrieves the path in which the OOXML archive needs to be extracted.
@@ -470,10 +470,10 @@ namespace PrinoVex.VHDStorage
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static string GetExtractFolderPath()
         {
-            string l_strTemporaryOOXmlExtractDictory = Environment.CurrentDirectory + "\\" + "Temp";
+            string l_strTemporaryOOXmlExtractDictory = Path.Combine(Environment.CurrentDirectory, "Temp");
             string l_strTemporaryOOXMlExtractFolder = "Temp";
-            string l_strExtractLocationPath = l_strTemporaryOOXmlExtractDictory + "\\" + l_strTemporaryOOXMlExtractFolder;
-            return (l_strTemporaryOOXmlExtractDictory + "\\" + l_strTemporaryOOXMlExtractFolder);
+            string l_strExtractLocationPath = Path.Combine(l_strTemporaryOOXmlExtractDictory, l_strTemporaryOOXMlExtractFolder);
+            return (Path.Combine(l_strTemporaryOOXmlExtractDictory, l_strTemporaryOOXMlExtractFolder));
         }
         /// <summary>
         /// Deletes the temporary directory in which the OOXML archive and extracted contents are created.
