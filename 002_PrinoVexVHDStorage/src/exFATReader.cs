@@ -25,7 +25,7 @@ namespace PrinoVex.VHDStorage
 	{
         #region Member Variable(s)
 
-        VHDReader _storageReaderInstance = null;
+        TORTEZA.Storage.IStorageReader _storageReaderInstance = null;
         PartitionInfo _currentPartitionInfo = null;
         SysReader _sysStorageReaderInstance = null;
         VolumeBootRecord? _volumeBootRecord = null;
@@ -150,7 +150,7 @@ namespace PrinoVex.VHDStorage
         /// Constructor
         /// </summary>
         public exFATReader(
-                            VHDReader storageReaderInstance,
+                            TORTEZA.Storage.IStorageReader storageReaderInstance,
                             PartitionInfo currentPartitionInfo,
                             SysReader sysStorageReaderInstance
                         )
@@ -2200,7 +2200,7 @@ namespace PrinoVex.VHDStorage
         /// <param name="p_objPartitionInfo"></param>
         /// <param name="p_objSysStorageReader"></param>
         /// <returns></returns>
-        internal bool CloneReader(out VHDReader p_objStorageReader, out PartitionInfo p_objPartitionInfo, out SysReader p_objSysStorageReader)
+        internal bool CloneReader(out TORTEZA.Storage.IStorageReader p_objStorageReader, out PartitionInfo p_objPartitionInfo, out SysReader p_objSysStorageReader)
         {
             bool operationResult = false;
             p_objStorageReader = null;
@@ -2686,7 +2686,7 @@ namespace PrinoVex.VHDStorage
         }
 
         /// <summary>
-        /// Calculates the file data runs from the start cluster of the file, assuming contiguous clusters.
+        /// Calculates the file data runs from the start cluster of the file, through the FAT where the FAT links the cluster on, else to the next cluster (a contiguous file).
         /// </summary>
         /// <param name="currentFile">Contains the file whose ReaderStream holds the start cluster.</param>
         /// <param name="dataRuns">Contains the data list containing offset relative to volume of file chain cluster.</param>
@@ -2730,7 +2730,7 @@ namespace PrinoVex.VHDStorage
                     dataRuns = new List<DataRunAttribute>();
 
                 dataRuns.Add(run);
-                cluster = cluster + 1;
+                cluster = ReadNextClusterFromFAT(cluster, out uint nextCluster) && !IsClusterChainEnd(nextCluster) ? nextCluster : cluster + 1;
                 if (!operationResult)
                 {
                     break;
