@@ -544,10 +544,10 @@ namespace PrinoVex.VHDStorage
             if (l_boolIsMoreClusterReadingNeeded)
             {
                 if (l_byteDataBuffer[0] == 73 && l_byteDataBuffer[1] == 68 && l_byteDataBuffer[2] == 51)
-                    l_intSignatureOffset = 10;
+                    l_intSignatureOffset = 10 + ((l_byteDataBuffer[6] << 21) | (l_byteDataBuffer[7] << 14) | (l_byteDataBuffer[8] << 7) | l_byteDataBuffer[9]);
             }
 
-            while (l_boolIsMoreClusterReadingNeeded || l_boolReadNextCluster)
+            while (l_boolIsMoreClusterReadingNeeded)
             {
                 if (m_boolIsStopScan)
                 {
@@ -590,7 +590,7 @@ namespace PrinoVex.VHDStorage
                 {
                     int l_intFrameSize = 0;
 
-                    if (p_intSignatureOffset < p_byteDataBuffer.Length - 2)
+                    if (p_intSignatureOffset >= p_byteDataBuffer.Length - 2)
                         return false;
                     byte l_ThirdAndFourthBits = (byte)((p_byteDataBuffer[p_intSignatureOffset + 1] & 15));
                     byte l_FifthBit = (byte)((p_byteDataBuffer[p_intSignatureOffset + 1] & 8) >> 3);
@@ -611,6 +611,8 @@ namespace PrinoVex.VHDStorage
                     {
                         l_intFrameSize = ((((144 * (l_BitRate * 1000))) / (l_SamplingRateFrequency)) + l_PaddingBit);
                     }
+                    if (p_longRawDataEndOffset == -1)
+                        p_longRawDataEndOffset = p_intSignatureOffset;
                     if (p_intSignatureOffset + l_intFrameSize >= p_byteDataBuffer.Length)
                     {
                         p_intOffsetInNextFrame = l_intFrameSize - ((p_byteDataBuffer.Length) - p_intSignatureOffset);
