@@ -1396,7 +1396,7 @@ namespace PrinoVex.VHDXStorage
                         tPartitionInfo.PartitionID = new PartitionId();
                         tPartitionInfo.PartitionID.ReaderId = ReaderID;
                         tPartitionInfo.PartitionID.PartitionIdOrOffset = tPartitionInfo.Offset;
-                        tPartitionInfo.TotalSpace = (BitConverter.ToInt64(dataBuffer, temInd) * 512) - tPartitionInfo.Offset;
+                        tPartitionInfo.TotalSpace = ((BitConverter.ToInt64(dataBuffer, temInd) + 1) * 512) - tPartitionInfo.Offset;
                         temInd += 8;
                         temInd += 8;
                         byte[] name = new byte[72];
@@ -1424,6 +1424,7 @@ namespace PrinoVex.VHDXStorage
                         (pPartitionInfo.FileSystemType == FileSystemType.FAT16X && ConfigurationSettings.IsFAT16Supported)) ||
                         pPartitionInfo.FileSystemType == FileSystemType.exFAT)
                     {
+                        _partitionOffsets.Add(pPartitionInfo.Offset);
                         processedPartitionTable.Add(pPartitionInfo);
                     }
                     else
@@ -1679,7 +1680,7 @@ namespace PrinoVex.VHDXStorage
 
                     try
                     {
-                        string viewName = FilePath.Substring(FilePath.LastIndexOf("\\") + 1);
+                        string viewName = Path.GetFileName(FilePath);
                         partitionTable[index].PartitionLabel = viewName;
                     }
                     catch (Exception ex)
