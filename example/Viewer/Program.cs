@@ -59,12 +59,12 @@ namespace Viewer
 
                     if (command == "ls")
                     {
-                        SysFolder folder = Folders.First(f => f.FolderPath == words[2]);
+                        SysFolder folder = Folders.FirstOrDefault(f => f.FolderPath == words[2]) ?? throw new ArgumentException("no such folder: " + words[2]);
                         reader.GetFolderFiles(folder.FolderID, folder.FolderPath);
                     }
                     else if (command == "get")
                     {
-                        SysFile file = Files.First(f => f.FolderPath == words[2]);
+                        SysFile file = Files.FirstOrDefault(f => f.FolderPath == words[2]) ?? throw new ArgumentException("no such file: " + words[2]);
                         using (FileStream output = File.Create(words[3]))
                         {
                             // A file's data comes in pieces until Read gives -1; data kept inside an NTFS record comes whole, at once.

@@ -1627,13 +1627,14 @@ namespace PrinoVex.VHDXStorage
         private bool ReadPartialInformation(ref PartitionInfo[] partitionTable, out Dictionary<string, TORTEZA.FileSystemReader.IFileSystemReader> fileSystemReaders, SysReader sysReader)
         {
             bool bResult = true;
-            fileSystemReaders = null;
+            fileSystemReaders = _fileSystemReaders;
             if (partitionTable != null && partitionTable.Length != 0)
             {
-                fileSystemReaders = new Dictionary<string, TORTEZA.FileSystemReader.IFileSystemReader>();
+                if (fileSystemReaders == null) fileSystemReaders = new Dictionary<string, TORTEZA.FileSystemReader.IFileSystemReader>();
 
                 for (int index = 0; index < partitionTable.Length; index++)
                 {
+                    if (partitionTable[index].FileSystemType == FileSystemType.None) continue; // the RAW disk's reader is already registered under its own ID
                     partitionTable[index].PartitionID = new PartitionId(ReaderID, partitionTable[index].Offset.ToString());
 
                     if (this.IsPartitionTypeExtended(partitionTable[index].FileSystemType))
@@ -1763,7 +1764,7 @@ namespace PrinoVex.VHDXStorage
                 {
                     iRet = ReadFromNTFS(fileSystemReader, p_objFileID, out p_btBuffer, p_intSize);
                 }
-                else if (fileSystemReader is FAT32Reader)
+                else if (fileSystemReader is FAT32Reader || fileSystemReader is RAWReader) // a carved file of a RAW disk is read from its runs as a FAT32 file is
                 {
                     iRet = ReadFromFAT32(fileSystemReader, p_objFileID, out p_btBuffer, p_intSize);
                 }
@@ -1796,7 +1797,7 @@ namespace PrinoVex.VHDXStorage
                 {
                     iRet = ReadFromNTFS(fileSystemReader, p_objFileID, out p_btBuffer, p_intSize, FilePath);
                 }
-                else if (fileSystemReader is FAT32Reader)
+                else if (fileSystemReader is FAT32Reader || fileSystemReader is RAWReader)
                 {
                     iRet = ReadFromFAT32(fileSystemReader, p_objFileID, out p_btBuffer, p_intSize, FilePath);
                 }
@@ -2023,7 +2024,7 @@ namespace PrinoVex.VHDXStorage
                         m_objActiveTransferFile = sysFileIOMonitor.CurrentSysFile;
                         NumberOfClustersRead = 0;
                     }
-                bResult = sysFileIOMonitor.GetDataBufferFromNonResidentData(fAT32Reader.CurrentSysStorageReaderInstance,
+                bResult = sysFileIOMonitor.GetDataBufferFromNonResidentData(SysReaderInstance,
                                                                                 sysFileIOMonitor.CurrentSysFile,
                                                                                 out p_btBuffer,
                                                                                ref NumberOfClustersRead);
@@ -2053,7 +2054,7 @@ namespace PrinoVex.VHDXStorage
                         m_objActiveTransferFile = sysFileIOMonitor.CurrentSysFile;
                         NumberOfClustersRead = 0;
                     }
-                bResult = sysFileIOMonitor.GetDataBufferFromNonResidentData(fAT32Reader.CurrentSysStorageReaderInstance,
+                bResult = sysFileIOMonitor.GetDataBufferFromNonResidentData(SysReaderInstance,
                                                                                 sysFileIOMonitor.CurrentSysFile,
                                                                                 out p_btBuffer,
                                                                                ref NumberOfClustersRead);
@@ -2244,6 +2245,7 @@ namespace PrinoVex.VHDXStorage
                         }
                         if (mbOffset + chunkSize > size)
                             chunkSize = (int)(size - mbOffset);
+                        chunkSize = (int)Math.Min(size - mbOffset, _fileParameters.Value.BlockSize - diskOffset % _fileParameters.Value.BlockSize); // a read stops at the end of its block
                         int blockIndex = GetBATIndex(diskOffset);
                         if (blockIndex > _blockAllocationTable.Length - 1 || blockIndex < 0)
                             return bResult;
@@ -2251,9 +2253,9 @@ namespace PrinoVex.VHDXStorage
                         if (batEntry.FileOffsetInMB == 0)
                         {
                             Array.Copy(dataBuffer, 0, outputBuffer, outputBufferOffset, chunkSize);
-                            diskOffset += dataBuffer.Length;
-                            mbOffset += dataBuffer.Length;
-                            outputBufferOffset += dataBuffer.Length;
+                            diskOffset += chunkSize;
+                            mbOffset += chunkSize;
+                            outputBufferOffset += chunkSize;
                             bResult = true;
                         }
                         else
@@ -2743,16 +2745,8 @@ namespace PrinoVex.VHDXStorage
 
                 if (fileSystemReader != null && string.Compare(fileSystemReader.ReaderID, p_objFolderID.ReaderID, true) == 0)
                 {
+                    // The file-system reader raises each file of the folder itself.
                     object[] sysObjects = fileSystemReader.GetFolderObjects(p_objFolderID);
-
-                    foreach (object objObject in sysObjects)
-                    {
-                        if (objObject is TORTEZA.FileSystemItems.SysFile)
-                        {
-                            if (eFileFound != null) eFileFound(objObject as TORTEZA.FileSystemItems.SysFile);
-                        }
-                       
-                    }
                 }
             }
 
@@ -2849,6 +2843,7 @@ namespace PrinoVex.VHDXStorage
 
             foreach (PartitionInfo objPartitionInfo in _patitionTable)
             {
+                if (_isStopGetFolderObjects) break; // StopScan ends the whole scan, not only the partition being read
                 if (!p_objScanParams.isDeletedPartitionScan && objPartitionInfo.PartitionLabelWMI != null && objPartitionInfo.PartitionLabelWMI.Contains("Lost-Partition"))
                     continue;
 

@@ -1,0 +1,129 @@
+#!/usr/bin/env bash
+# Makes the disk images the tests read, in the folder given: files/ holds what is put on every volume.
+# Needs qemu-utils, fdisk, dosfstools, mtools, exfatprogs, exfat-fuse and ntfs-3g, and root for the loop device.
+set -euo pipefail
+out=$1
+mkdir -p "$out/files" && cd "$out"
+
+printf 'A short note, small enough to stay inside its NTFS record.\n' > "files/Long File Name.txt"
+printf 'notes\n%.0s' $(seq 1 700) > files/Notes.txt
+head -c 307200 /dev/urandom > files/Big.bin
+printf 'to be deleted\n' > files/Gone.txt
+printf 'readme\n' > files/ReadMe.txt
+
+mib() { echo $(( $1 * 2048 )); }
+
+fat() { # fat BITS LABEL SIZE_MIB IMAGE SERIAL
+    rm -f "$4"; mkfs.vfat -F "$1" -n "$2" -i "$5" -C "$4" $(( $3 * 1024 )) >/dev/null
+    mmd -i "$4" ::Docs ::Docs/Sub
+    mcopy -i "$4" "files/Long File Name.txt" files/Notes.txt ::Docs/
+    mcopy -i "$4" files/Big.bin ::Docs/Sub/
+    mcopy -i "$4" files/ReadMe.txt files/Gone.txt ::/
+    mdel -i "$4" ::Gone.txt
+}
+
+populate() { # populate MOUNTPOINT
+    mkdir -p "$1/Docs/Sub"
+    cp "files/Long File Name.txt" files/Notes.txt "$1/Docs/"
+    cp files/Big.bin "$1/Docs/Sub/"
+    cp files/ReadMe.txt files/Gone.txt "$1/"
+    sync; rm "$1/Gone.txt"
+}
+
+ntfs() { # ntfs LABEL SIZE_MIB IMAGE
+    rm -f "$3"; truncate -s "$2M" "$3"; mkfs.ntfs -F -Q -L "$1" "$3" >/dev/null 2>&1
+    mkdir -p mnt; ntfs-3g "$3" mnt; populate mnt; umount mnt
+}
+
+exfat() { # exfat LABEL SIZE_MIB IMAGE
+    rm -f "$3"; truncate -s "$2M" "$3"; mkfs.exfat -L "$1" "$3" >/dev/null
+    local loop; loop=$(losetup -f --show "$3")
+    mkdir -p mnt; mount.exfat-fuse "$loop" mnt; populate mnt; umount mnt; losetup -d "$loop"
+}
+
+place() { # place IMAGE DISK START_MIB
+    dd if="$1" of="$2" bs=1M seek="$3" conv=notrunc status=none
+}
+
+# MBR disk: FAT32, NTFS, FAT16 and exFAT, each right after the one before.
+fat 32 FAT32VOL 40 fat32.img 1A2B3C4D
+ntfs NTFSVOL 16 ntfs.img
+fat 16 FAT16VOL 16 fat16.img 5E6F7A8B
+exfat EXFATVOL 16 exfat.img
+truncate -s 96M disk.raw
+sfdisk -q disk.raw <<SFDISK
+label: dos
+start=$(mib 1), size=$(mib 40), type=c
+start=$(mib 41), size=$(mib 16), type=7
+start=$(mib 57), size=$(mib 16), type=6
+start=$(mib 73), size=$(mib 16), type=7
+SFDISK
+place fat32.img disk.raw 1; place ntfs.img disk.raw 41; place fat16.img disk.raw 57; place exfat.img disk.raw 73
+# Bytes in the FAT32 volume's free space that end where the VHDX's fourth 8 MiB block, all zeros, begins,
+# and again at the start of the fifth block, which the VHDX file stores right after the third.
+head -c 4096 /dev/urandom > files/boundary.bin
+dd if=files/boundary.bin of=disk.raw bs=4096 seek=6143 conv=notrunc status=none
+dd if=files/boundary.bin of=disk.raw bs=4096 seek=8192 conv=notrunc status=none
+
+# The same disk with the NTFS partition's entry removed from the MBR.
+cp disk.raw lost.raw
+sfdisk -q --delete lost.raw 2
+
+# GPT disk: FAT32 and NTFS.
+truncate -s 64M gpt.raw
+sfdisk -q gpt.raw <<SFDISK
+label: gpt
+start=$(mib 1), size=$(mib 40), type=EBD0A0A2-B9E5-4433-87C0-68B6B72699C7, name=First
+start=$(mib 41), size=$(mib 16), type=EBD0A0A2-B9E5-4433-87C0-68B6B72699C7, name=Second
+SFDISK
+place fat32.img gpt.raw 1; place ntfs.img gpt.raw 41
+
+# A FAT32 disk whose recycle bin holds a $R file and the $I file that names its original path (at byte 24).
+fat 32 RECYCLEVOL 40 recycle.img 2C3D4E5F
+python3 - <<'PYTHON'
+import struct
+path = 'C:\\Users\\me\\Documents\\report.txt'.encode('utf-16-le')
+open('files/$IAB12CD.txt', 'wb').write(struct.pack('<qqq', 1, 16, 0) + path.ljust(520, b'\0'))
+open('files/$RAB12CD.txt', 'wb').write(b'report contents\n')
+PYTHON
+mmd -i recycle.img '::$RECYCLE.BIN' '::$RECYCLE.BIN/S-1-5-21-1-1-1-1000'
+mcopy -i recycle.img 'files/$IAB12CD.txt' 'files/$RAB12CD.txt' '::$RECYCLE.BIN/S-1-5-21-1-1-1-1000/'
+truncate -s 48M recycle.raw
+echo "start=$(mib 1), size=$(mib 40), type=c" | sfdisk -q recycle.raw
+place recycle.img recycle.raw 1
+
+# A FAT32 disk whose free clusters hold the first MFT records of the NTFS volume above.
+mft=$(python3 -c "import struct; b=open('ntfs.img','rb').read(512); print(struct.unpack_from('<q',b,0x30)[0]*struct.unpack_from('<H',b,0x0B)[0]*b[0x0D])")
+cp fat32.img crossfat.img
+dd if=ntfs.img of=crossfat.img bs=1024 skip=$(( mft / 1024 )) seek=$(( 24 * 1024 )) count=128 conv=notrunc status=none
+truncate -s 48M crossfat.raw
+echo "start=$(mib 1), size=$(mib 40), type=c" | sfdisk -q crossfat.raw
+place crossfat.img crossfat.raw 1
+
+# A disk with no partition table, holding an SQLite database and a BMP picture at cluster boundaries.
+python3 - <<'PYTHON'
+import sqlite3, struct
+db = sqlite3.connect('files/carved.sqlite')
+db.execute('CREATE TABLE t(x TEXT)')
+db.executemany('INSERT INTO t VALUES (?)', [('row %d' % i,) for i in range(500)])
+db.commit(); db.close()
+width, height = 40, 30
+pixels = bytes((x * 7 + y * 3) % 256 for y in range(height) for x in range(width * 3))
+open('files/carved.bmp', 'wb').write(b'BM' + struct.pack('<IHHI', 54 + len(pixels), 0, 0, 54)
+    + struct.pack('<IiiHHIIiiII', 40, width, height, 1, 24, 0, len(pixels), 2835, 2835, 0, 0) + pixels)
+PYTHON
+truncate -s 8M raw.raw
+dd if=files/carved.sqlite of=raw.raw bs=4096 seek=256 conv=notrunc status=none
+dd if=files/carved.bmp of=raw.raw bs=4096 seek=1024 conv=notrunc status=none
+
+qemu-img convert -f raw -O vhdx disk.raw mbr-dynamic.vhdx
+qemu-img create -q -f vhdx -o subformat=fixed mbr-fixed.vhdx 96M # all blocks in order, as a fixed VHDX is laid out
+qemu-img convert -n -f raw -O vhdx disk.raw mbr-fixed.vhdx
+qemu-img convert -f raw -O vpc disk.raw mbr-dynamic.vhd
+qemu-img convert -f raw -O vpc -o subformat=fixed disk.raw mbr-fixed.vhd
+qemu-img convert -f raw -O vhdx lost.raw lost.vhdx
+qemu-img convert -f raw -O vhdx gpt.raw gpt.vhdx
+qemu-img convert -f raw -O vhdx recycle.raw recycle.vhdx
+qemu-img convert -f raw -O vhdx crossfat.raw crossfat.vhdx
+qemu-img convert -f raw -O vhdx raw.raw raw.vhdx
+rm -rf mnt ./*.img ./*.raw
