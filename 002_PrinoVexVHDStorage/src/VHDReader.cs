@@ -471,7 +471,7 @@ namespace PrinoVex.VHDStorage
             try
             {
                 _PartitionInfo.FileSystemType = FileSystemType.NA;
-                _PartitionInfo.TotalSpace = p_sysStorageReaderInstance.GetLength();
+                _PartitionInfo.TotalSpace = (long)_vhdFooter.Value.CurrentSize; // the virtual disk, not the image file
                 _PartitionInfo.BootSector = dataBuffer;
                 _PartitionInfo.Offset = offset;
                 _PartitionInfo.OffsetInSectors = offsetInSectors;
@@ -943,7 +943,7 @@ namespace PrinoVex.VHDStorage
                         partition.PartitionID.PartitionIdOrOffset = partition.Offset;
 
 
-                        partition.TotalSpace = BitConverter.ToInt64(dataBuffer, index) * 512 - partition.Offset;
+                        partition.TotalSpace = (BitConverter.ToInt64(dataBuffer, index) + 1) * 512 - partition.Offset;
                         index = index + 8;
                         index = index + 8;
 
@@ -976,6 +976,7 @@ namespace PrinoVex.VHDStorage
                         (temp.FileSystemType == FileSystemType.FAT16 && ConfigurationSettings.IsFAT16Supported) ||
                         temp.FileSystemType == FileSystemType.exFAT)
                     {
+                        _partitionOffsets.Add(temp.Offset);
                         validPartitionTable.Add(temp);
                     }
                 }
@@ -1164,7 +1165,7 @@ namespace PrinoVex.VHDStorage
         {
             bool bStatus = true;
 
-            fileSystemReaders = null;
+            fileSystemReaders = _fileSystemReaders;
 
             //1024 bytes of data at 512 offset for NTFS Boot Sector.
             //At 1024 bytes for the NTFS Master File Table
@@ -1174,6 +1175,7 @@ namespace PrinoVex.VHDStorage
                 if (fileSystemReaders == null) fileSystemReaders = new Dictionary<string, IFileSystemReader>();
                 for (int index = 0; index < partitionTable.Length; index++)
                 {
+                    if (partitionTable[index].FileSystemType == FileSystemType.NA) continue; // the RAW disk's reader is already registered under its own ID
                     partitionTable[index].PartitionID = new PartitionId(ReaderID, partitionTable[index].Offset.ToString());
 
                     //11-06-2008, no need to read extended partition type, it's addressed via dynamic addition of inside partitions, This extended won't be readable
@@ -1223,7 +1225,7 @@ namespace PrinoVex.VHDStorage
 
                     try
                     {
-                        string fileName = FilePath.Substring(FilePath.LastIndexOf("\\") + 1);
+                        string fileName = Path.GetFileName(FilePath);
                         partitionTable[index].PartitionLabel = fileName;
                     }
                     catch (Exception ex)
@@ -1302,21 +1304,8 @@ namespace PrinoVex.VHDStorage
                 long fileNodeNumber = sysFile.CurrentSysFile.FileID.FileNodeNumber;
 
                 long diskOffset = ntfsReader.MFTStartOffset + (fileNodeNumber * 1024) + Convert.ToInt32(sysFile.CurrentSysFile.VMReaderStream);
-                int BATindex = GetBATIndex(diskOffset);
 
-                long offset = 0;
-                int currentOffset = (int)(diskOffset % _blockSize);
-
-                //Data Size Read Validation Check
-                if (offset + currentOffset + fileActualSize > offset + _blockSize)
-                {
-                    //Metadata File is more than 2MB         
-                    return bytesRead;
-                }
-
-                offset = offset + currentOffset;
-
-                bStatus = SysReaderInstance.Read(out p_btBuffer, (long)offset, p_intSize);
+                bStatus = GetDataBufferFromDiskOffset(diskOffset, out p_btBuffer, (int)fileActualSize);
                 bytesRead = p_btBuffer.Length;
             }
             else
@@ -1475,6 +1464,7 @@ namespace PrinoVex.VHDStorage
                         }
 
                         if ((currentReadBytes + sizeToRead) > size) sizeToRead = (int)(size - currentReadBytes);
+                        sizeToRead = (int)Math.Min(size - currentReadBytes, _blockSize - diskOffset % _blockSize); // a read stops at the end of its block
 
                         int BATIndex = GetBATIndex(diskOffset);
                         if (BATIndex > _blockAllocationTable.Length - 1 || BATIndex < 0) return bStatus;
@@ -1483,9 +1473,9 @@ namespace PrinoVex.VHDStorage
                         {
                             Array.Copy(byteBufferChunk, 0, byteBuffer, bufferIndex, sizeToRead);
 
-                            diskOffset = diskOffset + byteBufferChunk.Length;
-                            currentReadBytes = currentReadBytes + byteBufferChunk.Length;
-                            bufferIndex = bufferIndex + byteBufferChunk.Length;
+                            diskOffset = diskOffset + sizeToRead;
+                            currentReadBytes = currentReadBytes + sizeToRead;
+                            bufferIndex = bufferIndex + sizeToRead;
 
                             bStatus = true;
                         }
@@ -2488,7 +2478,7 @@ namespace PrinoVex.VHDStorage
             Logger.Error("Test-5.I");
             bool bStatus = false;
             List<long> listStrayFileOffset = null;
-            VHDReader cloneReader = null;
+            IStorageReader cloneReader = null;
             PartitionInfo partitionInfo = null;
             SysReader cloneSysReaderInstance = null;
 
@@ -2680,6 +2670,8 @@ namespace PrinoVex.VHDStorage
                 || p_objSearchReaderParams.From == DateTime.MaxValue)
                 return;
 
+            // The readers' GetFolderObjects raise every file of the folder; a search raises only the files it finds.
+            FileFound listeners = eFileFound;
             try
             {
                 lstFoldersToSearch = p_objSearchReaderParams.FoldersToSearch;
@@ -2687,6 +2679,7 @@ namespace PrinoVex.VHDStorage
                 {
                     try
                     {
+                        eFileFound = null;
                         IFileSystemReader reader = GetFileSystemReaderFrom(folder.FolderID.ReaderID);
                         if (reader != null)
                         {
@@ -2710,6 +2703,7 @@ namespace PrinoVex.VHDStorage
 
                             objSearchResultArr = reader.GetFolderObjects(folder.FolderID);
                         }
+                        eFileFound = listeners;
 
                         if (objSearchResultArr != null && objSearchResultArr.Length > 0)
                         {
@@ -2720,11 +2714,11 @@ namespace PrinoVex.VHDStorage
                                     if (obj != null && obj.GetType() == typeof(SysFile))
                                     {
                                         sysFile = (SysFile)obj;
-                                        if (!p_objSearchReaderParams.FilterType.ToString().ToLower().Equals(Enum.GetName(typeof(SearchFilterType), SearchFilterType.SEARCH_FILTER_NONE)))
+                                        if (!p_objSearchReaderParams.FilterType.ToString().Equals(Enum.GetName(typeof(SearchFilterType), SearchFilterType.SEARCH_FILTER_NONE)))
                                         {
-                                            if (p_objSearchReaderParams.FilterType.ToString().ToLower().Equals(Enum.GetName(typeof(SearchFilterType), SearchFilterType.SEARCH_FILTER_CREATED_DATE))) foruseonlydate = sysFile.Created;
-                                            else if (p_objSearchReaderParams.FilterType.ToString().ToLower().Equals(Enum.GetName(typeof(SearchFilterType), SearchFilterType.SEARCH_FILTER_MODIFIED_DATE))) foruseonlydate = sysFile.Modified;
-                                            else if (p_objSearchReaderParams.FilterType.ToString().ToLower().Equals(Enum.GetName(typeof(SearchFilterType), SearchFilterType.SEARCH_FILTER_LAST_ACCESS_DATE))) foruseonlydate = sysFile.LastAccess;
+                                            if (p_objSearchReaderParams.FilterType.ToString().Equals(Enum.GetName(typeof(SearchFilterType), SearchFilterType.SEARCH_FILTER_CREATED_DATE))) foruseonlydate = sysFile.Created;
+                                            else if (p_objSearchReaderParams.FilterType.ToString().Equals(Enum.GetName(typeof(SearchFilterType), SearchFilterType.SEARCH_FILTER_MODIFIED_DATE))) foruseonlydate = sysFile.Modified;
+                                            else if (p_objSearchReaderParams.FilterType.ToString().Equals(Enum.GetName(typeof(SearchFilterType), SearchFilterType.SEARCH_FILTER_LAST_ACCESS_DATE))) foruseonlydate = sysFile.LastAccess;
                                             if (foruseonlydate >= p_objSearchReaderParams.From && foruseonlydate <= p_objSearchReaderParams.To)
                                             {
                                                 if (!string.IsNullOrEmpty(sysFile.Name) && !string.IsNullOrEmpty(p_objSearchReaderParams.TextToSearch) &&
@@ -2750,16 +2744,16 @@ namespace PrinoVex.VHDStorage
                                     else if (obj != null && obj.GetType() == typeof(EDBFile))
                                     {
                                         edbFile = (EDBFile)obj;
-                                        if (!p_objSearchReaderParams.FilterType.ToString().ToLower().Equals(
+                                        if (!p_objSearchReaderParams.FilterType.ToString().Equals(
                                                 Enum.GetName(typeof(SearchFilterType), SearchFilterType.SEARCH_FILTER_NONE)))
                                         {
-                                            if (p_objSearchReaderParams.FilterType.ToString().ToLower().Equals(
+                                            if (p_objSearchReaderParams.FilterType.ToString().Equals(
                                                     Enum.GetName(typeof(SearchFilterType), SearchFilterType.SEARCH_FILTER_CREATED_DATE)))
                                                 foruseonlydate = edbFile.Created;
-                                            else if (p_objSearchReaderParams.FilterType.ToString().ToLower().Equals(
+                                            else if (p_objSearchReaderParams.FilterType.ToString().Equals(
                                                         Enum.GetName(typeof(SearchFilterType), SearchFilterType.SEARCH_FILTER_MODIFIED_DATE)))
                                                 foruseonlydate = edbFile.Modified;
-                                            else if (p_objSearchReaderParams.FilterType.ToString().ToLower().Equals(
+                                            else if (p_objSearchReaderParams.FilterType.ToString().Equals(
                                                         Enum.GetName(typeof(SearchFilterType), SearchFilterType.SEARCH_FILTER_LAST_ACCESS_DATE)))
                                                 foruseonlydate = edbFile.LastAccess;
                                             if (foruseonlydate >= p_objSearchReaderParams.From && foruseonlydate <= p_objSearchReaderParams.To)
@@ -2807,6 +2801,10 @@ namespace PrinoVex.VHDStorage
             {
                 Logger.Error(ex.Message);
                 Logger.Error(ex.StackTrace);
+            }
+            finally
+            {
+                eFileFound = listeners;
             }
         }
 

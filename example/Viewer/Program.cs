@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using PrinoVex.VHDStorage;
 using PrinoVex.VHDXStorage;
 using TORTEZA.FileSystemItems;
 using TORTEZA.Storage;
@@ -21,7 +22,7 @@ namespace Viewer
             List<string> words = args.Where(a => !a.StartsWith("--")).ToList();
             if (words.Count == 0)
             {
-                Console.WriteLine("usage: Viewer IMAGE [scan | ls FOLDERPATH | get FILEPATH OUTFILE] [--deep] [--lost]");
+                Console.WriteLine("usage: Viewer IMAGE [scan | ls FOLDERPATH | get FILEPATH OUTFILE | find TEXT [FROM TO]] [--deep] [--lost]");
                 return 1;
             }
             string image = Path.GetFullPath(words[0]);
@@ -34,7 +35,8 @@ namespace Viewer
 
                 StorageParams storageParams = new StorageParams();
                 storageParams.FileSystemReaderParams.DriveFilePath = image;
-                using (IStorageReader reader = new VHDXReaderFactory().CreateInstance(storageParams))
+                bool isVhd = Path.GetExtension(image).Equals(".vhd", StringComparison.OrdinalIgnoreCase);
+                using (IStorageReader reader = isVhd ? new VHDReader(storageParams) : new VHDXReaderFactory().CreateInstance(storageParams))
                 {
                     if (reader.GetPartitions() == null)
                         throw new InvalidDataException(image + " open error.");
@@ -51,7 +53,7 @@ namespace Viewer
                     }
 
                     _printing = command == "scan";
-                    FSReaderScanParams scanParams = new FSReaderScanParams(args.Contains("--deep") ? ScanType.FormattedScan : ScanType.NormalScan,
+                    FSReaderScanParams scanParams = new FSReaderScanParams(args.Contains("--deep") ? (isVhd ? ScanType.DeepScan : ScanType.FormattedScan) : ScanType.NormalScan,
                                                                            args.Contains("--lost"), Path.Combine(Directory.GetCurrentDirectory(), "Temp"));
                     scanParams.CurrentPartitionInfoToScan = reader.GetPartitions()[0];
                     reader.Scan(scanParams);
@@ -61,6 +63,14 @@ namespace Viewer
                     {
                         SysFolder folder = Folders.FirstOrDefault(f => f.FolderPath == words[2]) ?? throw new ArgumentException("no such folder: " + words[2]);
                         reader.GetFolderFiles(folder.FolderID, folder.FolderPath);
+                    }
+                    else if (command == "find")
+                    {
+                        // Without FROM and TO no date filter applies; the reader still wants dates other than MinValue and MaxValue.
+                        bool isDateFiltered = words.Count > 4;
+                        ((VHDReader)reader).Search(new SearchReaderParams(Folders.Cast<object>().ToList(), words[2],
+                            isDateFiltered ? SearchFilterType.SEARCH_FILTER_CREATED_DATE : SearchFilterType.SEARCH_FILTER_NONE,
+                            isDateFiltered ? DateTime.Parse(words[3]) : DateTime.Today, isDateFiltered ? DateTime.Parse(words[4]) : DateTime.Today));
                     }
                     else if (command == "get")
                     {

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Configuration;
 using System.IO;
 using System.Linq;
+using PrinoVex.VHDStorage;
 using PrinoVex.VHDXStorage;
 using TORTEZA.FileSystemItems;
 using TORTEZA.Storage;
@@ -27,6 +28,11 @@ namespace Security.Tests
         public static Host OpenVhdx(string image)
         {
             return new Host(new VHDXReaderFactory().CreateInstance(Parameters(image)));
+        }
+
+        public static Host OpenVhd(string image)
+        {
+            return new Host(new VHDReader(Parameters(image)));
         }
 
         public static StorageParams Parameters(string image)

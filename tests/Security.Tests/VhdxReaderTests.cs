@@ -20,7 +20,7 @@ namespace Security.Tests
     {
         private const long MiB = 1024 * 1024;
         public static readonly string[] FileSystems = { "FAT32", "NTFS", "FAT16", "exFAT" };
-        private static readonly (string Path, string Name)[] FilesOnEveryVolume =
+        internal static readonly (string Path, string Name)[] FilesOnEveryVolume =
         {
             ("ReadMe.txt", "ReadMe.txt"), (@"Docs\Long File Name.txt", "Long File Name.txt"), (@"Docs\Notes.txt", "Notes.txt"), (@"Docs\Sub\Big.bin", "Big.bin")
         };
@@ -175,7 +175,8 @@ namespace Security.Tests
         public void FormattedScanOfAnUnpartitionedDiskCarvesFiles()
         {
             Host host = Host.OpenVhdx(TestImages.PathOf("raw.vhdx"));
-            Assert.Equal(FileSystemType.None, host.Reader.GetPartitions().Single().FileSystemType);
+            PartitionInfo disk = host.Reader.GetPartitions().Single();
+            Assert.Equal((FileSystemType.None, 8 * MiB), (disk.FileSystemType, disk.TotalSpace));
 
             host.Scan(ScanType.FormattedScan);
 

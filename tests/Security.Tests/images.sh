@@ -123,7 +123,9 @@ qemu-img convert -f raw -O vpc disk.raw mbr-dynamic.vhd
 qemu-img convert -f raw -O vpc -o subformat=fixed disk.raw mbr-fixed.vhd
 qemu-img convert -f raw -O vhdx lost.raw lost.vhdx
 qemu-img convert -f raw -O vhdx gpt.raw gpt.vhdx
+qemu-img convert -f raw -O vpc gpt.raw gpt.vhd
 qemu-img convert -f raw -O vhdx recycle.raw recycle.vhdx
 qemu-img convert -f raw -O vhdx crossfat.raw crossfat.vhdx
 qemu-img convert -f raw -O vhdx raw.raw raw.vhdx
+qemu-img convert -f raw -O vpc raw.raw raw.vhd
 rm -rf mnt ./*.img ./*.raw

@@ -1027,7 +1027,7 @@ namespace PrinoVex.VHDXStorage
             try
             {
                 pInfo.FileSystemType = FileSystemType.None;
-                pInfo.TotalSpace = p_sysStorageReaderInstance.GetLength();
+                pInfo.TotalSpace = (long)_virtualDiskSize; // the virtual disk, not the image file
                 pInfo.BootSector = dataBuffer;
                 pInfo.Offset = p_lngOffset;
                 pInfo.OffsetInSectors = p_lngOffsetInSectors;
