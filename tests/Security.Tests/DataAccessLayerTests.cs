@@ -16,23 +16,20 @@ namespace Security.Tests
         private const string PartitionOffset = "1048576";
         private static readonly DateTime Created = new DateTime(2023, 5, 17, 14, 3, 9);
 
-        private readonly string _previousDirectory = Directory.GetCurrentDirectory();
-        private readonly string _directory = Directory.CreateTempSubdirectory().FullName;
+        private readonly WorkingDirectory _workingDirectory = new WorkingDirectory();
         private readonly string _readerId = Guid.NewGuid().ToString();
         private readonly DataAccessLayerClass _dal = DataAccessLayerClass.Instance();
         private readonly FolderID _folderID = new FolderID(FSReaderId, PartitionOffset, "5");
 
         public DataAccessLayerTests()
         {
-            Directory.SetCurrentDirectory(_directory);
             _dal.CreateDataBase(ScanType.NormalScan, _readerId);
         }
 
         public void Dispose()
         {
             _dal.commitTransaction();
-            Directory.SetCurrentDirectory(_previousDirectory);
-            Directory.Delete(_directory, true);
+            _workingDirectory.Dispose();
         }
 
         [Fact]
@@ -94,7 +91,7 @@ namespace Security.Tests
         public void ASecondScanOfTheSameReaderAndTypeFindsItsDatabaseInTheWorkingDirectory()
         {
             Assert.False(_dal.m_isDataBaseExists);
-            Assert.True(File.Exists(Path.Combine(_directory, _readerId + "_NormalScan_SysData.sqlite")));
+            Assert.True(File.Exists(Path.Combine(_workingDirectory.Path, _readerId + "_NormalScan_SysData.sqlite")));
 
             _dal.CreateDataBase(ScanType.NormalScan, _readerId);
             Assert.True(_dal.m_isDataBaseExists);

@@ -35,6 +35,7 @@ namespace Security.Tests
                 if (process.ExitCode != 0)
                     throw new InvalidOperationException("images.sh failed: " + errors);
             }
+            AppDomain.CurrentDomain.ProcessExit += (sender, e) => Directory.Delete(folder, true);
             return folder;
         }
     }
@@ -58,6 +59,7 @@ namespace Security.Tests
         public void Dispose()
         {
             Directory.SetCurrentDirectory(_previous);
+            Directory.Delete(Path, true);
         }
     }
 

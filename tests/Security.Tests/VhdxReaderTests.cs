@@ -181,7 +181,7 @@ namespace Security.Tests
             host.Scan(ScanType.FormattedScan);
 
             string rawFiles = @"\" + Common.DefaultPartitionLabel + @"\Partition(RAW)\Raw Files";
-            foreach ((string folder, string name) in new[] { ("SQLITE", "carved.sqlite"), ("BMP", "carved.bmp") })
+            foreach ((string folder, string name) in new[] { ("SQLITE", "carved.sqlite"), ("BMP", "carved.bmp"), ("MP3", "carved.mp3") })
             {
                 SysFile carved = host.Files.Single(f => f.FolderPath.StartsWith(rawFiles + @"\" + folder + @"\"));
                 Assert.Equal(TestImages.Content(name).Length, carved.ActualSize);

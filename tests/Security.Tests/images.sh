@@ -100,7 +100,7 @@ truncate -s 48M crossfat.raw
 echo "start=$(mib 1), size=$(mib 40), type=c" | sfdisk -q crossfat.raw
 place crossfat.img crossfat.raw 1
 
-# A disk with no partition table, holding an SQLite database and a BMP picture at cluster boundaries.
+# A disk with no partition table, holding an SQLite database, a BMP picture and an MP3 at cluster boundaries.
 python3 - <<'PYTHON'
 import sqlite3, struct
 db = sqlite3.connect('files/carved.sqlite')
@@ -111,10 +111,13 @@ width, height = 40, 30
 pixels = bytes((x * 7 + y * 3) % 256 for y in range(height) for x in range(width * 3))
 open('files/carved.bmp', 'wb').write(b'BM' + struct.pack('<IHHI', 54 + len(pixels), 0, 0, 54)
     + struct.pack('<IiiHHIIiiII', 40, width, height, 1, 24, 0, len(pixels), 2835, 2835, 0, 0) + pixels)
+# 30 MPEG-1 Layer III frames, 128 kbit/s at 44.1 kHz: 417 bytes each.
+open('files/carved.mp3', 'wb').write((b'\xff\xfb\x90\x00' + bytes(413)) * 30)
 PYTHON
 truncate -s 8M raw.raw
 dd if=files/carved.sqlite of=raw.raw bs=4096 seek=256 conv=notrunc status=none
 dd if=files/carved.bmp of=raw.raw bs=4096 seek=1024 conv=notrunc status=none
+dd if=files/carved.mp3 of=raw.raw bs=4096 seek=1536 conv=notrunc status=none
 
 qemu-img convert -f raw -O vhdx disk.raw mbr-dynamic.vhdx
 qemu-img create -q -f vhdx -o subformat=fixed mbr-fixed.vhdx 96M # all blocks in order, as a fixed VHDX is laid out
