@@ -40,7 +40,7 @@ namespace PrinoVex.VHDStorage
         private const Int32 ScanChunkSize = 32 * 1024 * 1024;
 
         public const string NoNameFileName = "NoName";
-        public static string AllCSVReportDirectoryPath = @"Reports\";
+        public static string AllCSVReportDirectoryPath = "Reports" + System.IO.Path.DirectorySeparatorChar;
 
         private const UInt32 FirstDataCluster = 2;
         private const UInt32 BadCluster = 0xFFF7;

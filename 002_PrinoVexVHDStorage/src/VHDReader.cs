@@ -1184,7 +1184,7 @@ namespace PrinoVex.VHDStorage
                         continue;
                     }
 
-                    if (FileSystemType.NTFS == partitionTable[index].FileSystemType)
+                    if (FileSystemType.NTFS == partitionTable[index].FileSystemType || FileSystemType.exFAT == partitionTable[index].FileSystemType)
                     {
                         partitionTable[index].PartitionID.ReaderId = System.Guid.NewGuid().ToString();
 
@@ -1336,7 +1336,7 @@ namespace PrinoVex.VHDStorage
             FAT32Reader fat32Reader = (currentFileSystemReader as FAT32Reader);
 
             SysFileIOMonitor sysFile = SysFileIOMonitor.Instance();
-            sysFile.CurrentSysFile = (currentFileSystemReader as FAT32Reader).GetFile(p_objFileID);
+            sysFile.CurrentSysFile = fat32Reader != null ? fat32Reader.GetFile(p_objFileID) : GetFile(p_objFileID);
             sysFile.StorageReaderInstance = this;
 
             if (!sysFile.CurrentSysFile.IsDataResident)
@@ -1351,7 +1351,7 @@ namespace PrinoVex.VHDStorage
                 }
                 //***END OF TEMPORARY FIX FOR 10-FEB-2012 VERSION
 
-                bStatus = sysFile.GetDataBufferFromNonResidentData(fat32Reader.CurrentSysStorageReaderInstance, sysFile.CurrentSysFile, out p_btBuffer,ref NumberOfClustersRead);
+                bStatus = sysFile.GetDataBufferFromNonResidentData(SysReaderInstance, sysFile.CurrentSysFile, out p_btBuffer,ref NumberOfClustersRead);
                 if (bStatus) bytesRead = p_btBuffer.Length;
             }
 
@@ -1560,7 +1560,7 @@ namespace PrinoVex.VHDStorage
                                 objSysFiles.Add(GetFile(objID));
 
                             }
-                            else if (currentReader is FAT16Reader)
+                            else if (currentReader is FAT16Reader || currentReader is exFATReader || currentReader is RAWReader)
                             {
                                 objSysFiles.Add(GetFile(objID));
                             }            
@@ -1729,7 +1729,7 @@ namespace PrinoVex.VHDStorage
             {
                 bytesRead = ReadFromNTFS(currentFileSystemReader, p_objFileID, out p_btBuffer, p_intSize);
             }
-            else if (currentFileSystemReader is FAT32Reader)
+            else if (currentFileSystemReader is FAT32Reader || currentFileSystemReader is RAWReader) // a carved file of a RAW disk is read from its runs as a FAT32 file is
             {
                 bytesRead = ReadFromFAT32(currentFileSystemReader, p_objFileID, out p_btBuffer, p_intSize);
             }
@@ -1785,6 +1785,7 @@ namespace PrinoVex.VHDStorage
 
             foreach (PartitionInfo temp in _patitionTable)
             {            
+                if (_isStopGetFolderObjects) break; // StopScan ends the whole scan, not only the partition being read
                 if (!p_objScanParams.isDeletedPartitionScan && temp.PartitionLabelWMI != null && temp.PartitionLabelWMI.Contains("Lost-Partition"))
                     continue;
 
@@ -3012,7 +3013,7 @@ namespace PrinoVex.VHDStorage
 
                     bytesRead = ReadFromNTFS(currentFileSystemReader, p_objFileID, out p_btBuffer, p_intSize, FilePath);
                 }
-                else if (currentFileSystemReader is FAT32Reader)
+                else if (currentFileSystemReader is FAT32Reader || currentFileSystemReader is RAWReader)
                 {
                     bytesRead = ReadFromFAT32(currentFileSystemReader, p_objFileID, out p_btBuffer, p_intSize, FilePath);
                 }
@@ -3122,7 +3123,7 @@ namespace PrinoVex.VHDStorage
                 }
                 //***END OF TEMPORARY FIX FOR 10-FEB-2012 VERSION
 
-                bStatus = sysFile.GetDataBufferFromNonResidentData(fat32Reader.CurrentSysStorageReaderInstance, sysFile.CurrentSysFile, out p_btBuffer,ref NumberOfClustersRead);
+                bStatus = sysFile.GetDataBufferFromNonResidentData(SysReaderInstance, sysFile.CurrentSysFile, out p_btBuffer,ref NumberOfClustersRead);
                 if (bStatus) bytesRead = p_btBuffer.Length;
             }
 
@@ -3231,6 +3232,8 @@ namespace PrinoVex.VHDStorage
 
         public void StopScan()
         {
+            _isStopGetFolderObjects = true;
+
             if (_fileSystemReaders != null && _fileSystemReaders.Count > 0)
             {
                 foreach (string readerKey in _fileSystemReaders.Keys)

@@ -1381,7 +1381,7 @@ namespace PrinoVex.VHDStorage
                     }
                     else
                     {
-                        file.FolderPath = "\\" + _currentPartitionInfo.PartitionLabel + "\\" + "Partition" + "(" + "exFAT)" + "\\" + file.Name;
+                        file.FolderPath = "\\" + _currentPartitionInfo.PartitionLabel + "\\" + "Partition" + "(" + "exFAT)" + "\\" + folder.Name + "\\" + file.Name;
                     }
                 }
                 else

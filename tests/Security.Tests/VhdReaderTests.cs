@@ -33,13 +33,17 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void OpensGptDisksWithTheirPartitionsOnce()
+        public void OpensGptDisksWithTheirPartitionsOnceAndScansThem()
         {
-            PartitionInfo[] partitions = Host.OpenVhd(TestImages.PathOf("gpt.vhd")).Reader.GetPartitions();
+            Host host = Host.OpenVhd(TestImages.PathOf("gpt.vhd"));
+            PartitionInfo[] partitions = host.Reader.GetPartitions();
 
-            Assert.Equal(new[] { FileSystemType.FAT32, FileSystemType.NTFS }, partitions.Select(p => p.FileSystemType));
-            Assert.Equal(new long[] { 40, 16 }, partitions.Select(p => p.TotalSpace / (1024 * 1024)));
+            Assert.Equal(new[] { FileSystemType.FAT32, FileSystemType.NTFS, FileSystemType.exFAT }, partitions.Select(p => p.FileSystemType));
+            Assert.Equal(new long[] { 40, 16, 16 }, partitions.Select(p => p.TotalSpace / (1024 * 1024)));
             Assert.All(partitions, p => Assert.Null(p.PartitionLabelWMI));
+
+            host.Scan(ScanType.NormalScan);
+            Assert.Equal(TestImages.Content("Big.bin"), host.Read(host.File(VhdxReaderTests.Root("gpt.vhd", "exFAT") + @"\Docs\Sub\Big.bin"), true));
         }
 
         [Fact]
@@ -82,6 +86,7 @@ namespace Security.Tests
                 host.Files.Clear();
                 host.Reader.GetFolderFiles(docs.FolderID, docs.FolderPath);
                 Assert.Equal(new[] { root + @"\Docs\Long File Name.txt", root + @"\Docs\Notes.txt" }, host.Files.Select(f => f.FolderPath).OrderBy(p => p, StringComparer.Ordinal));
+                Assert.Equal(2, host.Reader.GetFiles(host.Files.Select(f => f.FileID).ToArray()).Length);
             }
         }
 
@@ -96,8 +101,11 @@ namespace Security.Tests
             raw.Scan(ScanType.DeepScan);
             string rawFiles = @"\" + Common.DefaultPartitionLabel + @"\Partition(RAW)\Raw Files\";
             Assert.Equal(TestImages.Content("carved.sqlite").Length, raw.Files.Single(f => f.FolderPath.StartsWith(rawFiles + @"SQLITE\")).ActualSize);
-            Assert.Equal(TestImages.Content("carved.bmp").Length, raw.Files.Single(f => f.FolderPath.StartsWith(rawFiles + @"BMP\")).ActualSize);
+            SysFile bmp = raw.Files.Single(f => f.FolderPath.StartsWith(rawFiles + @"BMP\"));
+            Assert.Equal(TestImages.Content("carved.bmp"), raw.Read(bmp, true));
+            Assert.Equal(TestImages.Content("carved.bmp"), raw.Read(bmp, false));
         }
+
 
         [Fact]
         public void SearchFindsFilesByNameAndByCreatedDate()

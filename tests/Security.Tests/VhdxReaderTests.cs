@@ -66,14 +66,18 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void OpensGptDisksWithTheirPartitionsOnce()
+        public void OpensGptDisksWithTheirPartitionsOnceAndScansThem()
         {
-            PartitionInfo[] partitions = Host.OpenVhdx(TestImages.PathOf("gpt.vhdx")).Reader.GetPartitions();
+            Host host = Host.OpenVhdx(TestImages.PathOf("gpt.vhdx"));
+            PartitionInfo[] partitions = host.Reader.GetPartitions();
 
-            Assert.Equal(new[] { FileSystemType.FAT32, FileSystemType.NTFS }, partitions.Select(p => p.FileSystemType));
-            Assert.Equal(new[] { 1 * MiB, 41 * MiB }, partitions.Select(p => p.Offset));
-            Assert.Equal(new[] { 40 * MiB, 16 * MiB }, partitions.Select(p => p.TotalSpace));
+            Assert.Equal(new[] { FileSystemType.FAT32, FileSystemType.NTFS, FileSystemType.exFAT }, partitions.Select(p => p.FileSystemType));
+            Assert.Equal(new[] { 1 * MiB, 41 * MiB, 57 * MiB }, partitions.Select(p => p.Offset));
+            Assert.Equal(new[] { 40 * MiB, 16 * MiB, 16 * MiB }, partitions.Select(p => p.TotalSpace));
             Assert.All(partitions, p => Assert.Null(p.PartitionLabelWMI));
+
+            host.Scan(ScanType.NormalScan);
+            Assert.Equal(TestImages.Content("Big.bin"), host.Read(host.File(Root("gpt.vhdx", "exFAT") + @"\Docs\Sub\Big.bin"), true));
         }
 
         [Fact]
@@ -165,6 +169,7 @@ namespace Security.Tests
             SysFile gone = host.File(Root("mbr-dynamic.vhdx", "NTFS") + @"\Gone.txt");
             Assert.True(gone.Deleted);
             Assert.Equal(TestImages.Content("Gone.txt"), host.Read(gone, true));
+            Assert.Equal(TestImages.Content("Notes.txt"), host.Read(host.File(Root("mbr-dynamic.vhdx", "exFAT") + @"\Docs\Notes.txt"), true));
 
             Host old = Host.OpenVhdx(TestImages.PathOf("mbr-dynamic.vhdx"));
             ((VHDXReader)old.Reader).Scan_old(new FSReaderScanParams(ScanType.FormattedScan, false, Path.GetFullPath("Temp")));
@@ -215,23 +220,21 @@ namespace Security.Tests
             Assert.DoesNotContain(host.Files, f => f.Name.StartsWith("$I") || f.Name.StartsWith("$R"));
         }
 
-        [Fact]
-        public void StopsAScanFromAnEventAndReadsFoldersBackOnTheNextScan()
+        [Theory]
+        [InlineData("mbr-dynamic.vhdx")]
+        [InlineData("mbr-dynamic.vhd")]
+        public void StopsAScanFromAnEventAndReadsFoldersBackOnTheNextScan(string image)
         {
-            Host stopped = Host.OpenVhdx(TestImages.PathOf("mbr-dynamic.vhdx"));
-            stopped.Reader.eFileFound += file => stopped.Reader.StopScan();
-            stopped.Scan(ScanType.NormalScan);
-            Assert.Single(stopped.Files);
-
-            Host host = Host.OpenVhdx(TestImages.PathOf("mbr-dynamic.vhdx"));
+            Host host = image.EndsWith(".vhd") ? Host.OpenVhd(TestImages.PathOf(image)) : Host.OpenVhdx(TestImages.PathOf(image));
+            host.Reader.eFileFound += file => host.Reader.StopScan();
             host.Scan(ScanType.NormalScan);
+            Assert.Single(host.Files);
             List<string> scanned = host.Folders.Select(f => f.FolderPath).ToList();
             host.Folders.Clear();
-            host.Files.Clear();
 
             host.Scan(ScanType.NormalScan);
             Assert.Equal(scanned.OrderBy(p => p), host.Folders.Select(f => f.FolderPath).OrderBy(p => p));
-            Assert.Empty(host.Files);
+            Assert.Single(host.Files);
         }
 
         [Fact]
@@ -247,7 +250,7 @@ namespace Security.Tests
                 Host.Setting("IsErrorReportsGenerated", null);
             }
 
-            string[] reports = Directory.GetFiles(".", "*Scan Report(Failed Items).csv", SearchOption.AllDirectories);
+            string[] reports = Directory.GetFiles("Reports", "*Scan Report(Failed Items).csv");
             Assert.NotEmpty(reports);
             Assert.All(reports, r => Assert.Equal("Name , Path , Message", File.ReadLines(r).First()));
         }

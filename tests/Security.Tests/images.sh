@@ -69,14 +69,15 @@ dd if=files/boundary.bin of=disk.raw bs=4096 seek=8192 conv=notrunc status=none
 cp disk.raw lost.raw
 sfdisk -q --delete lost.raw 2
 
-# GPT disk: FAT32 and NTFS.
-truncate -s 64M gpt.raw
+# GPT disk: FAT32, NTFS and exFAT.
+truncate -s 80M gpt.raw
 sfdisk -q gpt.raw <<SFDISK
 label: gpt
 start=$(mib 1), size=$(mib 40), type=EBD0A0A2-B9E5-4433-87C0-68B6B72699C7, name=First
 start=$(mib 41), size=$(mib 16), type=EBD0A0A2-B9E5-4433-87C0-68B6B72699C7, name=Second
+start=$(mib 57), size=$(mib 16), type=EBD0A0A2-B9E5-4433-87C0-68B6B72699C7, name=Third
 SFDISK
-place fat32.img gpt.raw 1; place ntfs.img gpt.raw 41
+place fat32.img gpt.raw 1; place ntfs.img gpt.raw 41; place exfat.img gpt.raw 57
 
 # A FAT32 disk whose recycle bin holds a $R file and the $I file that names its original path (at byte 24).
 fat 32 RECYCLEVOL 40 recycle.img 2C3D4E5F

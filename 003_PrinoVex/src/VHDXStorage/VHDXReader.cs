@@ -1641,7 +1641,7 @@ namespace PrinoVex.VHDXStorage
                     {
                         continue;
                     }
-                    if (FileSystemType.NTFS == partitionTable[index].FileSystemType)
+                    if (FileSystemType.NTFS == partitionTable[index].FileSystemType || FileSystemType.exFAT == partitionTable[index].FileSystemType)
                     {
                         if (bResult && this.IsNTFSSignatureFound(partitionTable[index].BootSector))
                         {
