@@ -1399,7 +1399,7 @@ namespace PrinoVex.VHDStorage
                     f_longFileSizeInBytes = (long)(BigEndianConverter.ToUInt32(f_byteDataBuffer, l_IteratorOffset) + 4 + l_IteratorOffset + 4);
                     l_IteratorOffset += 4;
 
-                    while (f_byteDataBuffer[l_IteratorOffset] != 108 && f_byteDataBuffer[l_IteratorOffset + 1] != 112 && f_byteDataBuffer[l_IteratorOffset + 2] != 99)
+                    while (!(f_byteDataBuffer[l_IteratorOffset] == 108 && f_byteDataBuffer[l_IteratorOffset + 1] == 112 && f_byteDataBuffer[l_IteratorOffset + 2] == 99))
                     {
                         f_longFileSizeInBytes += 1;
                         l_IteratorOffset += 1;
@@ -1767,7 +1767,8 @@ namespace PrinoVex.VHDStorage
             f_longRawDataEnd = -1;
             l_boolResult = ReadRawOffice97_2003Files(p_sysStorageReaderInstance, p_longOffset, p_longClusterSize, out f_longRawDataEnd, out l_strAuthor, out l_strOfficeApp);
             l_boolResult = ValidateFileBounds(p_sysStorageReaderInstance, p_longOffset, p_longClusterSize, p_intFileTypeID, out f_longRawDataEnd, ref p_hashAllProcessedDiskOffsets);
-            l_boolResult = ConvertRawDataClusterToDataRuns(p_objFileFromRaw, p_longOffset, f_longRawDataEnd, p_longClusterSize, ref p_hashAllProcessedDiskOffsets);
+            if (l_boolResult)
+                l_boolResult = ConvertRawDataClusterToDataRuns(p_objFileFromRaw, p_longOffset, f_longRawDataEnd, p_longClusterSize, ref p_hashAllProcessedDiskOffsets);
             if (l_strOfficeApp.Contains("Word"))
                 p_intFileTypeID = (int)FileTypeIDEnum.FileType.DOC;
             else if (l_strOfficeApp.Contains("PowerPoint"))
@@ -1777,7 +1778,8 @@ namespace PrinoVex.VHDStorage
             if (p_intFileTypeID == (int)FileTypeIDEnum.FileType.XLS || p_intFileTypeID == (int)FileTypeIDEnum.FileType.MSOFFICE)
             {
                 l_boolResult = ValidateFileBounds(p_sysStorageReaderInstance, p_longOffset, p_longClusterSize, p_intFileTypeID, out f_longRawDataEnd, ref p_hashAllProcessedDiskOffsets);
-                l_boolResult = ConvertRawDataClusterToDataRuns(p_objFileFromRaw, p_longOffset, f_longRawDataEnd, p_longClusterSize, ref p_hashAllProcessedDiskOffsets);
+                if (l_boolResult)
+                    l_boolResult = ConvertRawDataClusterToDataRuns(p_objFileFromRaw, p_longOffset, f_longRawDataEnd, p_longClusterSize, ref p_hashAllProcessedDiskOffsets);
             }
             string l_strFileType = ((FileTypeIDEnum.FileType)p_intFileTypeID).ToString();
             p_objFileFromRaw.Name = l_strAuthor + (S_intRawFilesIterator++).ToString() + "." + l_strFileType.ToLower();

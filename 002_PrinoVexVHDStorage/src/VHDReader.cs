@@ -560,7 +560,7 @@ namespace PrinoVex.VHDStorage
                     break;
                 }
             }
-            while (bFound);
+            while (!bFound);
 
             if (bFound) CheckForDeletedPartitions(sysReaderInstance, nextProbablePartitionOffsetInSector, ref partitionTable);
         }
@@ -1502,8 +1502,10 @@ namespace PrinoVex.VHDStorage
                     bStatus = SysReaderInstance.Read(out p_byteDataBuffer, diskOffset, size);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Logger.Error(ex.Message);
+                bStatus = false;
             }
 
             return bStatus;
@@ -2527,7 +2529,7 @@ namespace PrinoVex.VHDStorage
 
                                 if (bStatus && newFOrFolder != null)
                                 {
-                                    if ((newFOrFolder as SysFile).Name != null || (newFOrFolder as SysFolder).Name != null)
+                                    if ((newFOrFolder as SysFile)?.Name != null || (newFOrFolder as SysFolder)?.Name != null)
                                         bStatus = cloneNTFSReader.CheckForMFTOffset(newFOrFolder);
                                 }
                                 else

@@ -186,10 +186,10 @@ namespace Security.Tests
             host.Scan(ScanType.FormattedScan);
 
             string rawFiles = @"\" + Common.DefaultPartitionLabel + @"\Partition(RAW)\Raw Files";
-            foreach ((string folder, string name) in new[] { ("SQLITE", "carved.sqlite"), ("BMP", "carved.bmp"), ("MP3", "carved.mp3") })
+            Assert.Equal(5, host.Files.Count);
+            foreach ((string folder, string name) in new[] { ("SQLITE", "carved.sqlite"), ("BMP", "carved.bmp"), ("MP3", "carved.mp3"), ("MP3", "end.mp3"), ("RA", "carved.ra") })
             {
-                SysFile carved = host.Files.Single(f => f.FolderPath.StartsWith(rawFiles + @"\" + folder + @"\"));
-                Assert.Equal(TestImages.Content(name).Length, carved.ActualSize);
+                SysFile carved = host.Files.Single(f => f.FolderPath.StartsWith(rawFiles + @"\" + folder + @"\") && f.ActualSize == TestImages.Content(name).Length);
                 Assert.Equal(TestImages.Content(name), host.Read(carved, true));
             }
         }

@@ -101,7 +101,8 @@ truncate -s 48M crossfat.raw
 echo "start=$(mib 1), size=$(mib 40), type=c" | sfdisk -q crossfat.raw
 place crossfat.img crossfat.raw 1
 
-# A disk with no partition table, holding an SQLite database, a BMP picture and an MP3 at cluster boundaries.
+# A disk with no partition table, holding an SQLite database, a BMP picture, two MP3s (the second ending where the disk
+# ends) and a RealAudio file at cluster boundaries.
 python3 - <<'PYTHON'
 import sqlite3, struct
 db = sqlite3.connect('files/carved.sqlite')
@@ -114,11 +115,18 @@ open('files/carved.bmp', 'wb').write(b'BM' + struct.pack('<IHHI', 54 + len(pixel
     + struct.pack('<IiiHHIIiiII', 40, width, height, 1, 24, 0, len(pixels), 2835, 2835, 0, 0) + pixels)
 # 30 MPEG-1 Layer III frames, 128 kbit/s at 44.1 kHz: 417 bytes each.
 open('files/carved.mp3', 'wb').write((b'\xff\xfb\x90\x00' + bytes(413)) * 30)
+# 32 MPEG-1 Layer III frames, 128 kbit/s at 48 kHz: 384 bytes each, three clusters in all.
+open('files/end.mp3', 'wb').write((b'\xff\xfb\x94\x00' + bytes(380)) * 32)
+# A RealAudio file, 3000 bytes as the carver counts them: the big-endian count at 18, plus 27, plus the bytes from 22 up to
+# the "lpc" marker, some of whose letters come before it.
+open('files/carved.ra', 'wb').write((b'.ra\xfd' + bytes(12) + b'\xea\x60' + struct.pack('>I', 2955) + b'a plain RA header.lpcJ').ljust(3000, b'\0'))
 PYTHON
 truncate -s 8M raw.raw
 dd if=files/carved.sqlite of=raw.raw bs=4096 seek=256 conv=notrunc status=none
 dd if=files/carved.bmp of=raw.raw bs=4096 seek=1024 conv=notrunc status=none
 dd if=files/carved.mp3 of=raw.raw bs=4096 seek=1536 conv=notrunc status=none
+dd if=files/carved.ra of=raw.raw bs=4096 seek=1792 conv=notrunc status=none
+dd if=files/end.mp3 of=raw.raw bs=4096 seek=2045 conv=notrunc status=none
 
 qemu-img convert -f raw -O vhdx disk.raw mbr-dynamic.vhdx
 qemu-img create -q -f vhdx -o subformat=fixed mbr-fixed.vhdx 96M # all blocks in order, as a fixed VHDX is laid out
