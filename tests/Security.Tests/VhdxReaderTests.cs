@@ -5,6 +5,7 @@ using System.Linq;
 using log4net;
 using log4net.Appender;
 using PrinoVex;
+using PrinoVex.Storage.IO;
 using PrinoVex.VHDXStorage;
 using TORTEZA.FileSystemItems;
 using TORTEZA.Storage;
@@ -87,7 +88,7 @@ namespace Security.Tests
             Assert.Equal(Common.HeaderNotFoundExceptionMessage, error.Message);
 
             string missing = Path.GetFullPath("missing.vhdx");
-            Assert.Null(Host.OpenVhdx(missing).Reader.GetPartitions());
+            Assert.Throws<NotImplementedException>(() => Host.OpenVhdx(missing));
             MemoryAppender log = LogManager.GetRepository(typeof(VHDXReader).Assembly).GetAppenders().OfType<MemoryAppender>().Single();
             Assert.Contains(log.GetEvents(), e => e.RenderedMessage == missing + " open error.");
         }
@@ -198,8 +199,8 @@ namespace Security.Tests
         public void ScansALostPartitionOnlyWhenAsked()
         {
             Host host = Host.OpenVhdx(TestImages.PathOf("lost.vhdx"));
-            PartitionInfo lost = host.Reader.GetPartitions().Single(p => p.PartitionLabelWMI == "Lost-Partition");
-            Assert.Equal((FileSystemType.NTFS, 41 * MiB), (lost.FileSystemType, lost.Offset));
+            Assert.Equal(new[] { (FileSystemType.FAT32X, 1 * MiB, null), (FileSystemType.FAT16, 57 * MiB, null), (FileSystemType.NTFS, 41 * MiB, "Lost-Partition"), (FileSystemType.exFAT, 73 * MiB, "Lost-Partition") },
+                host.Reader.GetPartitions().Select(p => (p.FileSystemType, p.Offset, p.PartitionLabelWMI)));
 
             host.Scan(ScanType.NormalScan);
             Assert.DoesNotContain(host.Files, f => f.FolderPath.StartsWith(Root("lost.vhdx", "NTFS")));
@@ -218,6 +219,19 @@ namespace Security.Tests
             string bin = Root("recycle.vhdx", "FAT32") + @"\$RECYCLE.BIN\S-1-5-21-1-1-1-1000\";
             Assert.Equal(TestImages.Content("$RAB12CD.txt").Length, host.File(bin + "report.txt").ActualSize);
             Assert.DoesNotContain(host.Files, f => f.Name.StartsWith("$I") || f.Name.StartsWith("$R"));
+
+            Host.Setting("IsRecycledBinFileNameShown", "false");
+            try
+            {
+                Host plain = Host.OpenVhdx(TestImages.PathOf("recycle.vhdx"));
+                plain.Scan(ScanType.NormalScan);
+                Assert.Equal(TestImages.Content("$RAB12CD.txt").Length, plain.File(bin + "$RAB12CD.TXT").ActualSize);
+                Assert.Contains(plain.Files, f => f.FolderPath == bin + "$IAB12CD.TXT");
+            }
+            finally
+            {
+                Host.Setting("IsRecycledBinFileNameShown", null);
+            }
         }
 
         [Theory]
@@ -253,6 +267,11 @@ namespace Security.Tests
             string[] reports = Directory.GetFiles("Reports", "*Scan Report(Failed Items).csv");
             Assert.NotEmpty(reports);
             Assert.All(reports, r => Assert.Equal("Name , Path , Message", File.ReadLines(r).First()));
+
+            // A report named without a folder that is already there is numbered beside it.
+            new CSVWriter("report.csv").Dispose();
+            new CSVWriter("report.csv").Dispose();
+            Assert.Equal("Name , Path , Message", File.ReadLines("report(1).csv").First());
         }
 
         [Fact]

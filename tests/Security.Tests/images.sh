@@ -65,9 +65,10 @@ head -c 4096 /dev/urandom > files/boundary.bin
 dd if=files/boundary.bin of=disk.raw bs=4096 seek=6143 conv=notrunc status=none
 dd if=files/boundary.bin of=disk.raw bs=4096 seek=8192 conv=notrunc status=none
 
-# The same disk with the NTFS partition's entry removed from the MBR.
+# The same disk with the entries of the NTFS and exFAT partitions removed from the MBR.
 cp disk.raw lost.raw
 sfdisk -q --delete lost.raw 2
+sfdisk -q --delete lost.raw 4
 
 # GPT disk: FAT32, NTFS and exFAT.
 truncate -s 80M gpt.raw

@@ -152,12 +152,14 @@ namespace PrinoVex.VHDXStorage
             }
             catch (PossiblyCorruptFileException ex)
             {
+                Dispose();
                 throw;
             }
             catch (Exception ex)
             {
                 Logger.Error(ex.Message);
                 Logger.Error(ex.StackTrace);
+                if (_patitionTable == null) { Dispose(); throw; } // a reader with no partition table cannot scan or read
             }
         }
 
@@ -317,7 +319,7 @@ namespace PrinoVex.VHDXStorage
             {
 
                 ulong totalBlocks = _virtualDiskSize % _fileParameters.Value.BlockSize == 0 ? _virtualDiskSize / _fileParameters.Value.BlockSize : (_virtualDiskSize / _fileParameters.Value.BlockSize) + 1;
-                ulong numOfChuckRatio = totalBlocks / (ulong)_fileParameters.Value.BlockSize;
+                ulong numOfChuckRatio = (totalBlocks + (ulong)_chunkRatio - 1) / (ulong)_chunkRatio;
                 ulong totalBATEntries = 0;
 
                 if (CurrentVHDXType == VHDXTypeEnum.Differencing)
@@ -1118,7 +1120,7 @@ namespace PrinoVex.VHDXStorage
                 }
 
                 break;
-            } while (maybeMore == true);
+            } while (maybeMore == false); // the loop goes round again only after the step past a boot sector of no known file system
             if (maybeMore == true)
                 CheckForDeletedPartitions(sysReaderInstance, nextProbablePartitionOffsetInSector, ref partitionTable);
         }
@@ -1145,6 +1147,13 @@ namespace PrinoVex.VHDXStorage
                 {
                     intOffset = 0x20;
                     lngResult = BitConverter.ToInt32(p_byteDataBuffer, intOffset);
+                    if (lngResult == 0)
+                        lngResult = BitConverter.ToUInt16(p_byteDataBuffer, 0x13); // a volume under 32 MiB counts its sectors here
+                }
+                else if (p_objSystemType == FileSystemType.exFAT)
+                {
+                    intOffset = 0x48;
+                    lngResult = BitConverter.ToInt64(p_byteDataBuffer, intOffset);
                 }
 
                 lngResult *= 512;
@@ -1157,9 +1166,13 @@ namespace PrinoVex.VHDXStorage
         {
             int intResult = (int)FileSystemType.None;
 
-            if (IsNTFS(p_byteDataBuffer) || IsexFAT(p_byteDataBuffer))
+            if (IsNTFS(p_byteDataBuffer))
             {
                 intResult = (int)FileSystemType.NTFS;
+            }
+            else if (IsexFAT(p_byteDataBuffer))
+            {
+                intResult = (int)FileSystemType.exFAT;
             }
             else if (IsFAT16SignatureFound(p_byteDataBuffer))
             {
@@ -1269,8 +1282,8 @@ namespace PrinoVex.VHDXStorage
 
             if (this.IsBootSignatureFound(ref dataBuffer))
             {
-                while (index < dataBuffer.Length && dataBuffer[index] != 0x00 && index < 512)
-                {													// This while Loop is for obtaining the Partition Information
+                while (index < dataBuffer.Length && index < 512)
+                {													// This while Loop is for obtaining the Partition Information; an empty entry is stepped over
                     if (dataBuffer[index] != 0)
                     {
                         long lngOffsetBytes = 0;
@@ -1874,7 +1887,7 @@ namespace PrinoVex.VHDXStorage
 
                         Logger.Error("p_btBuffer.Length:" + p_btBuffer.Length);
 
-                        iResult = p_btBuffer.Length;
+                        iResult = -1; // the data could not be cut from the record: nothing is read
                         Logger.Error("------------if-1------------------");
                     }
                 }
@@ -1960,7 +1973,7 @@ namespace PrinoVex.VHDXStorage
 
                         Logger.Error("p_btBuffer.Length:" + p_btBuffer.Length);
 
-                        iResult = p_btBuffer.Length;
+                        iResult = -1; // the data could not be cut from the record: nothing is read
 
                         Logger.Error("------------if-2------------------");
                     }
@@ -3121,7 +3134,7 @@ namespace PrinoVex.VHDXStorage
 
                                 if (result && checkPoint != null)
                                 {
-                                    if ((checkPoint as SysFile).Name != null || (checkPoint as SysFolder).Name != null)
+                                    if ((checkPoint as SysFile)?.Name != null || (checkPoint as SysFolder)?.Name != null)
                                         result = tNTFSReader.CheckForMFTOffset(checkPoint);
                                 }
                                 else
@@ -3802,7 +3815,7 @@ namespace PrinoVex.VHDXStorage
                 items = items.Substring(location + 1);
                 cnt++;
             }
-            if ((ConfigurationSettings.IsRecycledBinFileNameShown && file != null && !string.IsNullOrEmpty(items) && items.ToLower().Contains("Partition(FAT16)\\$RECYCLE.BIN\\".ToLower())) || items.ToLower().Contains("Partition(FAT32)\\$RECYCLE.BIN\\".ToLower()) || items.ToLower().Contains("Partition(exFAT)\\$RECYCLE.BIN\\".ToLower()) || items.ToLower().Contains("Partition(NTFS)\\$RECYCLE.BIN\\".ToLower()))
+            if (ConfigurationSettings.IsRecycledBinFileNameShown && file != null && !string.IsNullOrEmpty(items) && (items.ToLower().Contains("Partition(FAT16)\\$RECYCLE.BIN\\".ToLower()) || items.ToLower().Contains("Partition(FAT32)\\$RECYCLE.BIN\\".ToLower()) || items.ToLower().Contains("Partition(exFAT)\\$RECYCLE.BIN\\".ToLower()) || items.ToLower().Contains("Partition(NTFS)\\$RECYCLE.BIN\\".ToLower())))
             {
 
                 if (_allRecycleBinFiles == null) _allRecycleBinFiles = new Dictionary<long, TORTEZA.FileSystemItems.SysFile>();

@@ -12,7 +12,7 @@ namespace PrinoVex.VHDXEngine.Core
         public ulong Signature;
         [FieldOffset(8)]
         public ushort Reserved;
-        [FieldOffset(16)]
+        [FieldOffset(10)]
         public ushort EntryCount;
         /// <summary>
         /// The array field holds only a reference, so this struct cannot map the raw bytes

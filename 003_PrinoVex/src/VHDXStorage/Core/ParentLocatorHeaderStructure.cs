@@ -10,12 +10,9 @@ namespace PrinoVex.VHDXStorage.Core
     {
         [FieldOffset(0)]
         public GUID LocatorType;
-        /// <summary>
-        /// Reserved and KeyValueCount share offset 16, so writing one changes the other.
-        /// </summary>
         [FieldOffset(16)]
         public ushort Reserved;
-        [FieldOffset(16)]
+        [FieldOffset(18)]
         public ushort KeyValueCount;
     }
 }

@@ -133,9 +133,10 @@ namespace StorageDAL
                 cmdDefinition = new SQLiteCommand(transactionQuery, _sqliteConnectionInstance);
             }
 
-            // The row count is not used; an instance of any other type leaves cmdDefinition null,
+            // True when rows were written; an instance of any other type leaves cmdDefinition null,
             // and this call then throws.
-            int result = cmdDefinition.ExecuteNonQuery();
+            status = cmdDefinition.ExecuteNonQuery() > 0;
+            cmdDefinition.Dispose();
 
             return status;
         }

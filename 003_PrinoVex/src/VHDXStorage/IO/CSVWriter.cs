@@ -61,11 +61,11 @@ namespace PrinoVex.Storage.IO
                    string fileDirectory = Path.GetDirectoryName(file);
 
                    // An existing report is never overwritten or appended to.
-                   while (File.Exists(fileDirectory + Path.DirectorySeparatorChar + fileNameWithtoutExt + "(" + i.ToString() + ")" + fileExt))
+                   while (File.Exists(Path.Combine(fileDirectory, fileNameWithtoutExt + "(" + i.ToString() + ")" + fileExt)))
                    {
                        i++;
                    }
-                   file = fileDirectory + Path.DirectorySeparatorChar + fileNameWithtoutExt + "(" + i.ToString() + ")" + fileExt;
+                   file = Path.Combine(fileDirectory, fileNameWithtoutExt + "(" + i.ToString() + ")" + fileExt);
                }
 
                using (FileStream fs = File.Create(file))
