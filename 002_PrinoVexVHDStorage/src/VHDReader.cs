@@ -587,6 +587,12 @@ namespace PrinoVex.VHDStorage
                 {
                     StartIndex = 32;
                     totalSize = BitConverter.ToInt32(p_byteDataBuffer, StartIndex);
+                    if (totalSize == 0) totalSize = BitConverter.ToUInt16(p_byteDataBuffer, 19); // a volume under 32 MiB counts its sectors here
+                }
+                else if (p_objSystemType == FileSystemType.exFAT)
+                {
+                    StartIndex = 72;
+                    totalSize = BitConverter.ToInt64(p_byteDataBuffer, StartIndex);
                 }
                 totalSize = totalSize * 512;
             }
@@ -596,7 +602,8 @@ namespace PrinoVex.VHDStorage
         private int ObtainFileSystemTypeFromSignature(byte[] p_byteDataBuffer)
         {
             int type = 0;
-            if (IsNTFS(p_byteDataBuffer) || IsexFAT(p_byteDataBuffer)) type = (int)FileSystemType.NTFS;
+            if (IsNTFS(p_byteDataBuffer)) type = (int)FileSystemType.NTFS;
+            else if (IsexFAT(p_byteDataBuffer)) type = (int)FileSystemType.exFAT;
             else if (IsFAT16SignatureFound(p_byteDataBuffer)) type = (int)FileSystemType.FAT12_16;
             else if (IsFAT32SignatureFound(p_byteDataBuffer)) type = (int)FileSystemType.FAT32;
 
@@ -670,7 +677,7 @@ namespace PrinoVex.VHDStorage
 
             if (IsBootSignatureFound(ref dataBuffer))
             {
-                while (index < dataBuffer.Length && dataBuffer[index] != 0 && index < 512)
+                while (index < dataBuffer.Length && index < 512)
                 {
                     if (dataBuffer[index] != 0x00)
                     {
@@ -1502,9 +1509,8 @@ namespace PrinoVex.VHDStorage
                     bStatus = SysReaderInstance.Read(out p_byteDataBuffer, diskOffset, size);
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                Logger.Error(ex.Message);
                 bStatus = false;
             }
 

@@ -47,6 +47,16 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void OpensThePartitionsAfterAnEmptyEntryAndFindsTheLostOnes()
+        {
+            PartitionInfo[] partitions = Host.OpenVhd(TestImages.PathOf("lost.vhd")).Reader.GetPartitions();
+
+            Assert.Equal(new[] { (FileSystemType.FAT32X, 1L, null), (FileSystemType.FAT16, 57L, null), (FileSystemType.NTFS, 41L, "Lost-Partition"), (FileSystemType.exFAT, 73L, "Lost-Partition") },
+                partitions.Select(p => (p.FileSystemType, p.Offset / (1024 * 1024), p.PartitionLabelWMI)));
+            Assert.Equal(16 * 1024 * 1024, partitions[3].TotalSpace);
+        }
+
+        [Fact]
         public void ReadsTheDiskAcrossABlockOfADynamicImage()
         {
             Assert.True(Host.OpenVhd(TestImages.PathOf("mbr-dynamic.vhd")).Reader.GetDataBufferFromDiskOffset(24 * 1024 * 1024 - 4096, out byte[] data, 8192));

@@ -135,6 +135,7 @@ qemu-img convert -n -f raw -O vhdx disk.raw mbr-fixed.vhdx
 qemu-img convert -f raw -O vpc disk.raw mbr-dynamic.vhd
 qemu-img convert -f raw -O vpc -o subformat=fixed disk.raw mbr-fixed.vhd
 qemu-img convert -f raw -O vhdx lost.raw lost.vhdx
+qemu-img convert -f raw -O vpc lost.raw lost.vhd
 qemu-img convert -f raw -O vhdx gpt.raw gpt.vhdx
 qemu-img convert -f raw -O vpc gpt.raw gpt.vhd
 qemu-img convert -f raw -O vhdx recycle.raw recycle.vhdx
