@@ -38,7 +38,7 @@ namespace PrinoVex.VHDStorage
         private List<Int64> m_VHDInternalData;
         private HashSet<UInt32> _visitedDirectoryClusters;
 
-        private PrinoVex.Storage.IO.CSVWriter[] _csvWriter = new PrinoVex.Storage.IO.CSVWriter[1];
+        private PrinoVex.Storage.IO.CSVWriter[] _csvWriter = new PrinoVex.Storage.IO.CSVWriter[7];
         private Byte[] _fileAllocationTable;
         private Int32 _count = 1;
         private Int32 _noNameFileIterator = 0;
@@ -69,7 +69,7 @@ namespace PrinoVex.VHDStorage
 
         public const uint EndOfClusterChain1 = 0x0000;
         public const uint EndOfClusterChain2 = 0x0001;
-        public const uint EndOfClusterChain3 = 0xFFFFFFEF;
+        public const uint EndOfClusterChain3 = 0x0FFFFFEF;
         public const uint EndOfClusterChain4 = 0x0FFFFFFF;
         private volatile bool _isStopScan = false;
 
@@ -89,7 +89,7 @@ namespace PrinoVex.VHDStorage
             [MethodImpl(MethodImplOptions.NoInlining)]
             get { return _currentPartitionInfo.Offset; }
             [MethodImpl(MethodImplOptions.NoInlining)]
-            set { if (_currentPartitionInfo == null) _currentPartitionInfo = new PartitionInfo(); else _currentPartitionInfo.Offset = value; }
+            set { if (_currentPartitionInfo == null) _currentPartitionInfo = new PartitionInfo(); _currentPartitionInfo.Offset = value; }
         }
         public String ReaderID
         {
@@ -126,7 +126,7 @@ namespace PrinoVex.VHDStorage
             _storageReaderInstance = storageReaderInstance;
             _currentPartitionInfo = currentPartitionInfo;
             _sysStorageReaderInstance = sysStorageReaderInstance;
-            if (ConfigurationSettings.IsCSVReportGeneratedForFAT32) CreateCSVReports();
+            if (ConfigurationSettings.IsCSVReportGeneratedForFAT32 || ConfigurationSettings.IsErrorReportsGenerated) CreateCSVReports();
             _nodeIterator = 1;
         }
 
@@ -229,7 +229,7 @@ namespace PrinoVex.VHDStorage
         [MethodImpl(MethodImplOptions.NoInlining)]
         public SysFile GetFile(FileID fileID)
         {
-            if (_allFolders[fileID.ParentFolderID.FolderNodeNumber] != null && _allFolders[fileID.ParentFolderID.FolderNodeNumber].ContainsKey(fileID.FileNodeNumber)) return _allFolders[fileID.ParentFolderID.FolderNodeNumber][fileID.FileNodeNumber] as SysFile;
+            if (_allFolders.ContainsKey(fileID.ParentFolderID.FolderNodeNumber) && _allFolders[fileID.ParentFolderID.FolderNodeNumber] != null && _allFolders[fileID.ParentFolderID.FolderNodeNumber].ContainsKey(fileID.FileNodeNumber)) return _allFolders[fileID.ParentFolderID.FolderNodeNumber][fileID.FileNodeNumber] as SysFile;
             else return null;
         }
 
@@ -238,7 +238,7 @@ namespace PrinoVex.VHDStorage
         {
             Boolean isRemoved = false;
 
-            if (_allFolders[fileID.ParentFolderID.FolderNodeNumber] != null && _allFolders[fileID.ParentFolderID.FolderNodeNumber].ContainsKey(fileID.FileNodeNumber))
+            if (_allFolders.ContainsKey(fileID.ParentFolderID.FolderNodeNumber) && _allFolders[fileID.ParentFolderID.FolderNodeNumber] != null && _allFolders[fileID.ParentFolderID.FolderNodeNumber].ContainsKey(fileID.FileNodeNumber))
             {
                 _allFolders[fileID.ParentFolderID.FolderNodeNumber].Remove(fileID.FileNodeNumber);
                 isRemoved = true;
@@ -513,7 +513,7 @@ namespace PrinoVex.VHDStorage
                                 tempFolder = _allFolders[tempFolder.ParentFolderID][tempFolder.ParentFolderID] as SysFolder;
                             else
                             {
-                                parentFolder.FolderPath = @"\" + _currentPartitionInfo.PartitionLabel + @"\" + tempFolder.FolderPath + @"\" + currentFile.Name;
+                                currentFile.FolderPath = @"\" + _currentPartitionInfo.PartitionLabel + @"\" + tempFolder.FolderPath + @"\" + currentFile.Name;
                                 break;
                             }
                         }
@@ -599,7 +599,7 @@ namespace PrinoVex.VHDStorage
                 isRootDirectoryRead = _storageReaderInstance.GetDataBufferFromDiskOffset(rootDirectoryOffset, out buffer, (Int32)_currentPartitionInfo.BytesPerCluster);
                 if (isRootDirectoryRead)
                 {
-                    isRootDirectoryRead = ReadAllEntries(ref buffer, RootFolderNodeNumberInFAT32, RootFolderClusterNumber, false, false, false);
+                    isRootDirectoryRead = ReadAllEntries(ref buffer, RootFolderNodeNumberInFAT32, _bootSector.Value.StartClusterNumberOfRootDirectory, false, false, false);
                 }
             }
 
@@ -803,12 +803,12 @@ namespace PrinoVex.VHDStorage
             {
                 UInt16 time = BitConverter.ToUInt16(buffer, startIndex + 14);
                 UInt16 date = BitConverter.ToUInt16(buffer, startIndex + 16);
-                file.Created = new DateTime((date >> 9) + 1980, (date & 0x1E0) >> 5, date & 0x1F, time >> 11, (time & 0x7E0) >> 5, time & 0x1F);
+                file.Created = new DateTime((date >> 9) + 1980, (date & 0x1E0) >> 5, date & 0x1F, time >> 11, (time & 0x7E0) >> 5, (time & 0x1F) * 2);
                 UInt16 dateLastAccess = BitConverter.ToUInt16(buffer, startIndex + 18);
                 file.LastAccess = new DateTime((dateLastAccess >> 9) + 1980, (dateLastAccess & 0x1E0) >> 5, dateLastAccess & 0x1F, 0, 0, 0);
                 UInt16 timeWritten = BitConverter.ToUInt16(buffer, startIndex + 22);
                 UInt16 dateWritten = BitConverter.ToUInt16(buffer, startIndex + 24);
-                file.Modified = new DateTime((dateWritten >> 9) + 1980, (dateWritten & 0x1E0) >> 5, dateWritten & 0x1F, timeWritten >> 11, (timeWritten & 0x7E0) >> 5, timeWritten & 0x1F);
+                file.Modified = new DateTime((dateWritten >> 9) + 1980, (dateWritten & 0x1E0) >> 5, dateWritten & 0x1F, timeWritten >> 11, (timeWritten & 0x7E0) >> 5, (timeWritten & 0x1F) * 2);
             }
             catch (Exception ex)
             {
@@ -848,12 +848,12 @@ namespace PrinoVex.VHDStorage
                 //Read timestamps
                 UInt16 time = BitConverter.ToUInt16(buffer, startIndex + 14);
                 UInt16 date = BitConverter.ToUInt16(buffer, startIndex + 16);
-                folder.Created = new DateTime((date >> 9) + 1980, (date & 0x1E0) >> 5, date & 0x1F, time >> 11, (time & 0x7E0) >> 5, time & 0x1F);
+                folder.Created = new DateTime((date >> 9) + 1980, (date & 0x1E0) >> 5, date & 0x1F, time >> 11, (time & 0x7E0) >> 5, (time & 0x1F) * 2);
                 UInt16 dateLastAccess = BitConverter.ToUInt16(buffer, startIndex + 18);
                 folder.LastAccess = new DateTime((dateLastAccess >> 9) + 1980, (dateLastAccess & 0x1E0) >> 5, dateLastAccess & 0x1F, 0, 0, 0);
                 UInt16 timeWritten = BitConverter.ToUInt16(buffer, startIndex + 22);
                 UInt16 dateWritten = BitConverter.ToUInt16(buffer, startIndex + 24);
-                folder.Modified = new DateTime((dateWritten >> 9) + 1980, (dateWritten & 0x1E0) >> 5, dateWritten & 0x1F, timeWritten >> 11, (timeWritten & 0x7E0) >> 5, timeWritten & 0x1F);
+                folder.Modified = new DateTime((dateWritten >> 9) + 1980, (dateWritten & 0x1E0) >> 5, dateWritten & 0x1F, timeWritten >> 11, (timeWritten & 0x7E0) >> 5, (timeWritten & 0x1F) * 2);
             }
             catch (Exception ex)
             {
@@ -1225,7 +1225,7 @@ namespace PrinoVex.VHDStorage
                                 tempFolder = _allFolders[tempFolder.ParentFolderID][tempFolder.ParentFolderID] as SysFolder;
                             else
                             {
-                                parentFolder.FolderPath = @"\" + _currentPartitionInfo.PartitionLabel + @"\" + tempFolder.FolderPath + @"\" + currentFile.Name;
+                                currentFile.FolderPath = @"\" + _currentPartitionInfo.PartitionLabel + @"\" + tempFolder.FolderPath + @"\" + currentFile.Name;
                                 break;
                             }
                         }
@@ -1337,7 +1337,7 @@ namespace PrinoVex.VHDStorage
                     isRootDirectoryRead = CreateOrphanFolder(rootDirectoryOffset);
                     if (isRootDirectoryRead)
                     {
-                        isRootDirectoryRead = ReadAllEntriesFormattedScan(ref buffer, rootDirectoryOffset, RootFolderClusterNumber, false, false, false);
+                        isRootDirectoryRead = ReadAllEntriesFormattedScan(ref buffer, rootDirectoryOffset, _bootSector.Value.StartClusterNumberOfRootDirectory, false, false, false);
                     }
                 }
             }
@@ -1556,12 +1556,12 @@ namespace PrinoVex.VHDStorage
             {
                 UInt16 time = BitConverter.ToUInt16(buffer, startIndex + 14);
                 UInt16 date = BitConverter.ToUInt16(buffer, startIndex + 16);
-                file.Created = new DateTime((date >> 9) + 1980, (date & 0x1E0) >> 5, date & 0x1F, time >> 11, (time & 0x7E0) >> 5, time & 0x1F);
+                file.Created = new DateTime((date >> 9) + 1980, (date & 0x1E0) >> 5, date & 0x1F, time >> 11, (time & 0x7E0) >> 5, (time & 0x1F) * 2);
                 UInt16 dateLastAccess = BitConverter.ToUInt16(buffer, startIndex + 18);
                 file.LastAccess = new DateTime((dateLastAccess >> 9) + 1980, (dateLastAccess & 0x1E0) >> 5, dateLastAccess & 0x1F, 0, 0, 0);
                 UInt16 timeWritten = BitConverter.ToUInt16(buffer, startIndex + 22);
                 UInt16 dateWritten = BitConverter.ToUInt16(buffer, startIndex + 24);
-                file.Modified = new DateTime((dateWritten >> 9) + 1980, (dateWritten & 0x1E0) >> 5, dateWritten & 0x1F, timeWritten >> 11, (timeWritten & 0x7E0) >> 5, timeWritten & 0x1F);
+                file.Modified = new DateTime((dateWritten >> 9) + 1980, (dateWritten & 0x1E0) >> 5, dateWritten & 0x1F, timeWritten >> 11, (timeWritten & 0x7E0) >> 5, (timeWritten & 0x1F) * 2);
             }
             catch (Exception ex)
             {
@@ -1573,7 +1573,7 @@ namespace PrinoVex.VHDStorage
                         _csvWriter[0].AddRow(file, ex.Message);
                     }
                 }
-                throw;
+                LoggerInstance.Error(ex.Message);
             }
             UInt32 entryStartCluster = ((UInt32)BitConverter.ToUInt16(buffer, startIndex + 20) << 16);
             entryStartCluster += BitConverter.ToUInt16(buffer, startIndex + 26);
@@ -1620,12 +1620,12 @@ namespace PrinoVex.VHDStorage
             UInt16 date = BitConverter.ToUInt16(buffer, startIndex + 16);
             try
             {
-                folder.Created = new DateTime((date >> 9) + 1980, (date & 0x1E0) >> 5, date & 0x1F, time >> 11, (time & 0x7E0) >> 5, time & 0x1F);
+                folder.Created = new DateTime((date >> 9) + 1980, (date & 0x1E0) >> 5, date & 0x1F, time >> 11, (time & 0x7E0) >> 5, (time & 0x1F) * 2);
                 UInt16 dateLastAccess = BitConverter.ToUInt16(buffer, startIndex + 18);
                 folder.LastAccess = new DateTime((dateLastAccess >> 9) + 1980, (dateLastAccess & 0x1E0) >> 5, dateLastAccess & 0x1F, 0, 0, 0);
                 UInt16 timeWritten = BitConverter.ToUInt16(buffer, startIndex + 22);
                 UInt16 dateWritten = BitConverter.ToUInt16(buffer, startIndex + 24);
-                folder.Modified = new DateTime((dateWritten >> 9) + 1980, (dateWritten & 0x1E0) >> 5, dateWritten & 0x1F, timeWritten >> 11, (timeWritten & 0x7E0) >> 5, timeWritten & 0x1F);
+                folder.Modified = new DateTime((dateWritten >> 9) + 1980, (dateWritten & 0x1E0) >> 5, dateWritten & 0x1F, timeWritten >> 11, (timeWritten & 0x7E0) >> 5, (timeWritten & 0x1F) * 2);
             }
             catch (Exception ex)
             {
@@ -1637,7 +1637,7 @@ namespace PrinoVex.VHDStorage
                         _csvWriter[0].AddRow(folder, ex.Message);
                     }
                 }
-                throw;
+                LoggerInstance.Error(ex.Message);
             }
             Int64 entryStartCluster = ((UInt32)BitConverter.ToUInt16(buffer, startIndex + 20) << 16);
             entryStartCluster += BitConverter.ToUInt16(buffer, startIndex + 26);
@@ -1667,10 +1667,10 @@ namespace PrinoVex.VHDStorage
             Boolean isTraverseRemainigBlockSuccessfull = false;
             Int64 genericDirectoryNodeNumber = 0;
 
-            Int64 rootDirectoryOffset;
-            isTraverseRemainigBlockSuccessfull = GetRootDirectoryDiskOffset(out rootDirectoryOffset);
+            Int64 dataRegionOffset;
+            isTraverseRemainigBlockSuccessfull = GetDiskOffsetFrom(RootFolderClusterNumber, out dataRegionOffset);   //data clusters start at 2
 
-            Int64 startingAddress = rootDirectoryOffset;
+            Int64 startingAddress = dataRegionOffset;
             Int64 endingAddress = _currentPartitionInfo.Offset + _currentPartitionInfo.TotalSpace - _currentPartitionInfo.BytesPerSectors;
 
             Int32 percent = 0;
@@ -1716,7 +1716,7 @@ namespace PrinoVex.VHDStorage
                             isTraverseRemainigBlockSuccessfull = CreateGenericDirectory(out genericDirectoryNodeNumber);
                         if (isTraverseRemainigBlockSuccessfull)
                         {
-                            isTraverseRemainigBlockSuccessfull = ReadAllEntriesFormattedScan(ref clusterData, genericDirectoryNodeNumber, RootFolderClusterNumber, isDeleted: true, isLongName: false, isOtherCluster: false);
+                            isTraverseRemainigBlockSuccessfull = ReadAllEntriesFormattedScan(ref clusterData, genericDirectoryNodeNumber, (UInt32)((startingAddress + index - dataRegionOffset) / _currentPartitionInfo.BytesPerCluster) + RootFolderClusterNumber, isDeleted: true, isLongName: false, isOtherCluster: false);
                             if (isTraverseRemainigBlockSuccessfull)
                             {
                                 isTraverseRemainigBlockSuccessfull = ProcessPendingFoldersFormattedScan(_allPendingFolders, _allPendingFolderClusters);
@@ -1772,6 +1772,8 @@ namespace PrinoVex.VHDStorage
             Int32 percent = 0;
             Int32 index = 0;
             Int64 folderNodeNumber = 0;
+            Int64 dataRegionOffset = -1;
+            GetDiskOffsetFrom(RootFolderClusterNumber, out dataRegionOffset);
             try
             {
                 isSuccessful = _storageReaderInstance.GetDataBufferFromDiskOffset(p_longStartOffset, out t_objBuffer, (Int32)(p_longTotalPartitionSpace - p_longStartOffset));
@@ -1799,7 +1801,7 @@ namespace PrinoVex.VHDStorage
                         if (isSuccessful) isSuccessful = CreateGenericDirectory(out folderNodeNumber);
                         if (isSuccessful)
                         {
-                            isSuccessful = ReadAllEntriesFormattedScan(ref buffer, -1, RootFolderClusterNumber, isDeleted: true, isLongName: false, isOtherCluster: false);
+                            isSuccessful = ReadAllEntriesFormattedScan(ref buffer, folderNodeNumber, (UInt32)((p_longStartOffset + index - dataRegionOffset) / _currentPartitionInfo.BytesPerCluster) + RootFolderClusterNumber, isDeleted: true, isLongName: false, isOtherCluster: false);
                             if (isSuccessful)
                             {
                                 isSuccessful = ProcessPendingFoldersFormattedScan(_allPendingFolders, _allPendingFolderClusters);
@@ -1903,8 +1905,18 @@ namespace PrinoVex.VHDStorage
             Boolean isCSVReportGenerated = false;
             if (ConfigurationSettings.IsErrorReportsGenerated)
             {
-                _csvWriter[0] = new CSVWriter(FAT16Reader.AllCSVReportDirectoryPath + ConfigurationSettings.GetDateTimeForReports() + " " + CurrentPartitionInfo.PartitionLabel.ToString() + " - Scan Report(Failed Items).csv");
+                _csvWriter[0] = new CSVWriter(FAT16Reader.AllCSVReportDirectoryPath + ConfigurationSettings.GetDateTimeForReports() + " " + CurrentPartitionInfo.PartitionLabel + " - Scan Report(Failed Items).csv");
                 _count++;
+                isCSVReportGenerated = true;
+            }
+            if (ConfigurationSettings.IsCSVReportGeneratedForFAT32)
+            {
+                //Slots 1 to 6: files and folders found, duplicate files and folders, pending files and folders
+                String[] reportNames = { AllFilesCSVReportFileName, "AllFolders", "AllDuplicateFiles", "AllDuplicateFolders", AllPendingFilesCSVReportFileName, AllPendingFoldersCSVReportFileName };
+                for (Int32 index = 1; index < _csvWriter.Length; index++)
+                {
+                    _csvWriter[index] = new CSVWriter(FAT16Reader.AllCSVReportDirectoryPath + ConfigurationSettings.GetDateTimeForReports() + " " + CurrentPartitionInfo.PartitionLabel + " - " + reportNames[index - 1] + ".csv");
+                }
                 isCSVReportGenerated = true;
             }
             return isCSVReportGenerated;
@@ -2005,12 +2017,12 @@ namespace PrinoVex.VHDStorage
         #endregion
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private Boolean GetRootDirectoryDiskOffset(out Int64 rootDirectoryOffset)   //Root directory lies after File Allocation Table
+        private Boolean GetRootDirectoryDiskOffset(out Int64 rootDirectoryOffset)   //Root directory starts at the cluster the boot sector gives
         {
             Boolean isRootDirectoryOffsetFound = true;
             rootDirectoryOffset = -1;
 
-            rootDirectoryOffset = _currentPartitionInfo.Offset + (_bootSector.Value.CountOfReservedLogicalSectors + (Int64)_bootSector.Value.NumberOfCopiesOfFileAllocationTables * (Int64)_bootSector.Value.NumberOfSectorsPerFAT) * _bootSector.Value.BytesPerLogicalSector;
+            GetDiskOffsetFrom(_bootSector.Value.StartClusterNumberOfRootDirectory, out rootDirectoryOffset);
 
             return isRootDirectoryOffsetFound;
         }
@@ -2087,7 +2099,7 @@ namespace PrinoVex.VHDStorage
                 Int64 nextClusterIndex = (Int64)startClusterNumber * 4;
                 if (!(fileAllocationTable.Length < nextClusterIndex + 4))
                 {
-                    nextClusterNumber = BitConverter.ToUInt32(fileAllocationTable, (Int32)nextClusterIndex);
+                    nextClusterNumber = BitConverter.ToUInt32(fileAllocationTable, (Int32)nextClusterIndex) & 0x0FFFFFFF;
                     isRead = true;
                 }
             }

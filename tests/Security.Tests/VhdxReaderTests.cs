@@ -112,6 +112,7 @@ namespace Security.Tests
             foreach (string fileSystem in new[] { "FAT32", "FAT16", "exFAT" })
                 Assert.True(host.File(Root("mbr-dynamic.vhdx", fileSystem) + @"\Gone.txt").Deleted);
             Assert.DoesNotContain(host.Files, f => f.FolderPath == Root("mbr-dynamic.vhdx", "NTFS") + @"\Gone.txt");
+            Assert.Equal(new DateTime(2020, 1, 1, 10, 0, 30), host.File(Root("mbr-dynamic.vhdx", "FAT32") + @"\ReadMe.txt").Modified);
             Assert.Equal(host.Folders.Count, ((VHDXReader)host.Reader)._DALInstance.getAllFoldersFromDatabase().Tables[0].Rows.Count);
         }
 
@@ -170,6 +171,9 @@ namespace Security.Tests
             Assert.True(gone.Deleted);
             Assert.Equal(TestImages.Content("Gone.txt"), host.Read(gone, true));
             Assert.Equal(TestImages.Content("Notes.txt"), host.Read(host.File(Root("mbr-dynamic.vhdx", "exFAT") + @"\Docs\Notes.txt"), true));
+            // Entries with no creation date, and those after them, are listed too
+            Assert.Equal(TestImages.Content("Notes.txt"), host.Read(host.File(Root("mbr-dynamic.vhdx", "FAT32") + @"\Docs\Notes.txt"), true));
+            Assert.False(host.File(Root("mbr-dynamic.vhdx", "FAT32") + @"\Docs\Sub\Big.bin").Deleted);
 
             Host old = Host.OpenVhdx(TestImages.PathOf("mbr-dynamic.vhdx"));
             ((VHDXReader)old.Reader).Scan_old(new FSReaderScanParams(ScanType.FormattedScan, false, Path.GetFullPath("Temp")));
@@ -238,17 +242,26 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void WritesTheFailedItemsReportOfAnExFATPartitionWhenAsked()
+        public void WritesTheFailedItemsReportsAndTheFAT32ReportsWhenAsked()
         {
             Host.Setting("IsErrorReportsGenerated", "true");
             try
             {
-                Host.OpenVhdx(TestImages.PathOf("mbr-dynamic.vhdx"));
+                Host host = Host.OpenVhdx(TestImages.PathOf("mbr-dynamic.vhdx"));
+                host.Scan(ScanType.FormattedScan);
+                Assert.Contains(host.Files, f => f.FolderPath == Root("mbr-dynamic.vhdx", "FAT32") + @"\Docs\Notes.txt");
+
+                Host.Setting("IsCSVReportGeneratedForFAT32", "true");
+                host = Host.OpenVhdx(TestImages.PathOf("mbr-dynamic.vhdx"));
+                host.Scan(ScanType.NormalScan);
+                AssertEveryVolumeListed(host, "mbr-dynamic.vhdx");
             }
             finally
             {
                 Host.Setting("IsErrorReportsGenerated", null);
+                Host.Setting("IsCSVReportGeneratedForFAT32", null);
             }
+            Assert.Contains(Directory.GetFiles("Reports", "* - AllFiles*.csv"), r => File.ReadAllText(r).Contains(Root("mbr-dynamic.vhdx", "FAT32") + @"\Docs\Sub\Big.bin"));
 
             string[] reports = Directory.GetFiles("Reports", "*Scan Report(Failed Items).csv");
             Assert.NotEmpty(reports);

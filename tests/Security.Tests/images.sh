@@ -47,6 +47,16 @@ place() { # place IMAGE DISK START_MIB
 
 # MBR disk: FAT32, NTFS, FAT16 and exFAT, each right after the one before.
 fat 32 FAT32VOL 40 fat32.img 1A2B3C4D
+# In the FAT32 volume, Docs\Sub and Docs\Long File Name.txt keep no creation date, as systems that keep none write them,
+# and ReadMe.txt was last written at 2020-01-01 10:00:30.
+python3 - <<'PYTHON'
+import struct
+b = bytearray(open('fat32.img', 'rb').read())
+for name in (b'SUB        ', b'LONGFI~1TXT'):
+    b[b.find(name) + 14:b.find(name) + 18] = bytes(4)
+struct.pack_into('<HH', b, b.find(b'README  TXT') + 22, 10 << 11 | 30 // 2, 40 << 9 | 1 << 5 | 1)
+open('fat32.img', 'wb').write(b)
+PYTHON
 ntfs NTFSVOL 16 ntfs.img
 fat 16 FAT16VOL 16 fat16.img 5E6F7A8B
 exfat EXFATVOL 16 exfat.img
