@@ -44,7 +44,7 @@ namespace PrinoVex.VHDStorage
         List<long> m_lstStrayNTFSFiles = null;
         HashSet<uint> _visitedChainClusters = null;
         int _count = 1;
-        CSVWriter[] _csvWriter = new CSVWriter[1];
+        CSVWriter[] _csvWriter = new CSVWriter[7];
         byte[] _fileAllocationTable = null;
         int _noNameFileIterator = 0;
         volatile bool _isStopScan = false;
@@ -162,7 +162,7 @@ namespace PrinoVex.VHDStorage
             this._sysStorageReaderInstance = sysStorageReaderInstance;
 
             // Create CSV Reports
-            if (ConfigurationSettings.IsErrorReportsGenerated)
+            if (ConfigurationSettings.IsErrorReportsGenerated || ConfigurationSettings.IsCSVReportGeneratedForexFAT)
                 CreateCSVReports();
 
             this._nodeIterator = 1;
@@ -375,11 +375,11 @@ namespace PrinoVex.VHDStorage
                 // get actual data region disk offset from relative offset
                 if (operationResult)
                 {
-                    // first cluster value is always 2
-                    long rootDirectory = ((_volumeBootRecord.Value.RootDirectoryFirstCluster == 2) ? (uint)2 : (_volumeBootRecord.Value.RootDirectoryFirstCluster - 2));
+                    // the cluster heap starts at cluster 2
+                    long rootDirectory = _volumeBootRecord.Value.RootDirectoryFirstCluster - 2;
 
                     if (ConfigurationSettings.IsExFATRootDirectoryStartClusterSet)
-                        rootDirectory = ConfigurationSettings.ExFATRootDirectoryStartCluster;
+                        rootDirectory = ConfigurationSettings.ExFATRootDirectoryStartCluster - 2;
 
                     rootDirectoryOffset = rootDirectoryOffset + (_currentPartitionInfo.Offset + (rootDirectory * _currentPartitionInfo.BytesPerCluster));
                 }
@@ -830,7 +830,8 @@ namespace PrinoVex.VHDStorage
             if (_allPendingFolders == null)
                 _allPendingFolders = new Dictionary<long, SysFolder>();
 
-            _allPendingFolders.Add(currentFolder.FolderID.FolderNodeNumber, currentFolder);
+            // the found event may have put the folder here already, when its parent is not found
+            _allPendingFolders[currentFolder.FolderID.FolderNodeNumber] = currentFolder;
 
             if (_allPendingFolderClusters == null)
                 _allPendingFolderClusters = new Dictionary<long, uint>();
@@ -860,7 +861,7 @@ namespace PrinoVex.VHDStorage
 
                 if (operationResult)
                 {
-                    operationResult = ReadAllEntries(ref buffer, 0, 2);
+                    operationResult = ReadAllEntries(ref buffer, 0, (uint)(ConfigurationSettings.IsExFATRootDirectoryStartClusterSet ? ConfigurationSettings.ExFATRootDirectoryStartCluster : _volumeBootRecord.Value.RootDirectoryFirstCluster));
                 }
             }
 
@@ -967,7 +968,7 @@ namespace PrinoVex.VHDStorage
         /// <param name="buffer">Contains the buffer which needs to be examined for file,(stream extension & file name) and folder entries.</param>
         /// <param name="isDeleted">Contains the value stating whether data is deleted or not.</param>
         /// <returns>True of function execution successfully completes else false.</returns>
-        private bool ReadAllEntries(ref byte[] buffer, long parentNodeNumber, uint currentClusterNumber, bool isDeleted = false, bool isOtherCluster = false, object previousNode = null, byte previousNameLength = 0, uint previousClusterAddressOfFirstDataBlock = 0, long previousDataLength = -1, string previousName = "")
+        private bool ReadAllEntries(ref byte[] buffer, long parentNodeNumber, uint currentClusterNumber, bool isDeleted = false, bool isOtherCluster = false, object previousNode = null, byte previousNameLength = 0, uint previousClusterAddressOfFirstDataBlock = 0, long previousDataLength = -1, string previousName = "", byte previousNodeEntryFlag = 0x00)
         {
             #region Function specific declaration(s)
             bool operationResult = true;
@@ -991,7 +992,7 @@ namespace PrinoVex.VHDStorage
                 long dataLength = previousDataLength;
                 string name = previousName;
 
-                byte nodeEntryFlag = 0x00;
+                byte nodeEntryFlag = previousNodeEntryFlag;
 
                 while (!(startIndex + 32 > buffer.Length))
                 {
@@ -1007,7 +1008,15 @@ namespace PrinoVex.VHDStorage
                     else if (buffer[startIndex] == (byte)ENTRY_TYPE_CODE.FILE_DIRECTORY_ENTRY_DELETED)
                     {
                         nodeEntryFlag = (byte)(nodeEntryFlag | 0x01);
-                        InitializeFileDirectoryEntry(buffer, startIndex, parentNodeNumber, ref currentNode, true);
+                        try
+                        {
+                            InitializeFileDirectoryEntry(buffer, startIndex, parentNodeNumber, ref currentNode, true);
+                        }
+                        catch (Exception)
+                        {
+                            // leave out this entry set only
+                            currentNode = null;
+                        }
                     }
                     #endregion
                     #region Stream Extension Entry
@@ -1035,6 +1044,8 @@ namespace PrinoVex.VHDStorage
                             if (!nameExtensionEntry)
                                 nodeEntryFlag = (byte)(nodeEntryFlag | 0x04);
                         }
+                        else if (nameLength > 0 && name.Length >= nameLength)
+                            nodeEntryFlag = (byte)(nodeEntryFlag | 0x04); // the cluster's last slot holds the name's last entry
                     }
 
                     #endregion
@@ -1101,7 +1112,7 @@ namespace PrinoVex.VHDStorage
                         {
                             operationResult = _storageReaderInstance.GetDataBufferFromDiskOffset(nextClusterDiskOffset, out buffer, (Int32)_currentPartitionInfo.BytesPerCluster);
                             if (operationResult)
-                                ReadAllEntries(ref buffer, parentNodeNumber, nextCluster, isDeleted, true, currentNode, nameLength, clusterAddressOfFirstDataBlock, dataLength, name);
+                                ReadAllEntries(ref buffer, parentNodeNumber, nextCluster, isDeleted, true, currentNode, nameLength, clusterAddressOfFirstDataBlock, dataLength, name, nodeEntryFlag);
                         }
                     }
                 }
@@ -1229,7 +1240,7 @@ namespace PrinoVex.VHDStorage
             rawFilesFolder.FolderType = SysFolderType.Directory;
             rawFilesFolder.FolderID = new FolderID(ReaderID, _currentPartitionInfo.PartitionID.PartitionIdOrOffset.ToString(), (-2L).ToString());
             rawFilesFolder.FolderID.FolderNodeNumber = -2;
-            rawFilesFolder.ParentFolderID = 0;
+            rawFilesFolder.ParentFolderID = _rootDirectoryOffsetFormattedScan;
 
             // add folder
             RaiseFolderFoundEventFormattedScan(rawFilesFolder);
@@ -1542,7 +1553,7 @@ namespace PrinoVex.VHDStorage
                 }
 
                 //--------------Write any folder found to CSV Report
-                if (ConfigurationSettings.IsCSVReportGeneratedForFAT32)
+                if (ConfigurationSettings.IsCSVReportGeneratedForexFAT)
                 {
                     if (isFolderAdded)
                     {
@@ -1678,7 +1689,7 @@ namespace PrinoVex.VHDStorage
                 }
 
                 //--------------Write any file found to CSV Report
-                if (ConfigurationSettings.IsCSVReportGeneratedForFAT32)
+                if (ConfigurationSettings.IsCSVReportGeneratedForexFAT)
                 {
                     if (isFileAdded)
                     {
@@ -1732,7 +1743,7 @@ namespace PrinoVex.VHDStorage
                     operationResult = CreateOrphanFolder(rootDirectoryDiskOffset);
                     if (operationResult)
                     {
-                        operationResult = ReadAllEntriesFormattedScan(ref buffer, rootDirectoryDiskOffset, 2);
+                        operationResult = ReadAllEntriesFormattedScan(ref buffer, rootDirectoryDiskOffset, (uint)(ConfigurationSettings.IsExFATRootDirectoryStartClusterSet ? ConfigurationSettings.ExFATRootDirectoryStartCluster : _volumeBootRecord.Value.RootDirectoryFirstCluster));
                     }
                 }
             }
@@ -1747,7 +1758,7 @@ namespace PrinoVex.VHDStorage
         /// <param name="buffer">Contains the buffer which needs to be examined for file,(stream extension & file name) and folder entries.</param>
         /// <param name="isDeleted">Contains the value stating whether data is deleted or not.</param>
         /// <returns>True of function execution successfully completes else false.</returns>
-        private bool ReadAllEntriesFormattedScan(ref byte[] buffer, long parentNodeNumber, uint currentClusterNumber, bool isDeleted = false, bool isOtherCluster = false, object previousNode = null, byte previousNameLength = 0, uint previousClusterAddressOfFirstDataBlock = 0, long previousDataLength = -1, string previousName = "")
+        private bool ReadAllEntriesFormattedScan(ref byte[] buffer, long parentNodeNumber, uint currentClusterNumber, bool isDeleted = false, bool isOtherCluster = false, object previousNode = null, byte previousNameLength = 0, uint previousClusterAddressOfFirstDataBlock = 0, long previousDataLength = -1, string previousName = "", byte previousNodeEntryFlag = 0x00)
         {
             #region Function specific declaration(s)
             bool operationResult = true;
@@ -1771,7 +1782,7 @@ namespace PrinoVex.VHDStorage
                 long dataLength = previousDataLength;
                 string name = previousName;
 
-                byte nodeEntryFlag = 0x00;
+                byte nodeEntryFlag = previousNodeEntryFlag;
 
                 while (!(startIndex + 32 > buffer.Length))
                 {
@@ -1793,7 +1804,8 @@ namespace PrinoVex.VHDStorage
                         }
                         catch (Exception)
                         {
-                            return true;
+                            // leave out this entry set only
+                            currentNode = null;
                         }
                     }
                     #endregion
@@ -1822,6 +1834,8 @@ namespace PrinoVex.VHDStorage
                             if (!nameExtensionEntry)
                                 nodeEntryFlag = (byte)(nodeEntryFlag | 0x04);
                         }
+                        else if (nameLength > 0 && name.Length >= nameLength)
+                            nodeEntryFlag = (byte)(nodeEntryFlag | 0x04); // the cluster's last slot holds the name's last entry
                     }
 
                     #endregion
@@ -1907,7 +1921,7 @@ namespace PrinoVex.VHDStorage
                         {
                             operationResult = _storageReaderInstance.GetDataBufferFromDiskOffset(nextClusterDiskOffset, out buffer, (Int32)_currentPartitionInfo.BytesPerCluster);
                             if (operationResult)
-                                ReadAllEntriesFormattedScan(ref buffer, parentNodeNumber, nextCluster, isDeleted, true, currentNode, nameLength, clusterAddressOfFirstDataBlock, dataLength, name);
+                                ReadAllEntriesFormattedScan(ref buffer, parentNodeNumber, nextCluster, isDeleted, true, currentNode, nameLength, clusterAddressOfFirstDataBlock, dataLength, name, nodeEntryFlag);
                         }
                     }
                 }
@@ -2025,7 +2039,7 @@ namespace PrinoVex.VHDStorage
             if (eUpdatePercent != null)
                 eUpdatePercent(l_intProgress);
             //--------End Progress---------
-            while (!(l_lngCurrentOffset + (32 * 1024 * 1024) > l_lngEndOffset))
+            while (l_lngCurrentOffset < l_lngEndOffset)
             {
                 #region "While Body"
 
@@ -2037,7 +2051,7 @@ namespace PrinoVex.VHDStorage
 
                 try
                 {
-                    operationResult = _storageReaderInstance.GetDataBufferFromDiskOffset(l_lngCurrentOffset, out buffer, (32 * 1024 * 1024));//To Read 32 Mb At a time
+                    operationResult = _storageReaderInstance.GetDataBufferFromDiskOffset(l_lngCurrentOffset, out buffer, (Int32)Math.Min(32 * 1024 * 1024, l_lngEndOffset - l_lngCurrentOffset));//To Read 32 Mb At a time, the rest at the end
 
                     if (buffer == null)
                     {
@@ -2076,7 +2090,7 @@ namespace PrinoVex.VHDStorage
                         operationResult = IsDirectoryClusterFound(ref l_bytBuffer);
                         if (operationResult)
                         {
-                            operationResult = ReadAllEntriesFormattedScan(ref l_bytBuffer, -1, 2, true, false, false);
+                            operationResult = ReadAllEntriesFormattedScan(ref l_bytBuffer, -1, (uint)((l_lngCurrentOffset + l_intBufferOffset - _currentPartitionInfo.Offset - (long)_volumeBootRecord.Value.ClusterHeapOffset * _currentPartitionInfo.BytesPerSectors) / _currentPartitionInfo.BytesPerCluster + 2), true, false, false);
 
                             // process folder pending
                             if (operationResult)
@@ -2472,6 +2486,15 @@ namespace PrinoVex.VHDStorage
             {
                 _csvWriter[0] = new CSVWriter(FAT16Reader.AllCSVReportDirectoryPath + ConfigurationSettings.GetDateTimeForReports() + " " + CurrentPartitionInfo.PartitionLabel + " - Scan Report(Failed Items).csv");
                 _count++;                
+                operationResult = true;
+            }
+
+            if (ConfigurationSettings.IsCSVReportGeneratedForexFAT)
+            {
+                // the found, duplicate and pending files and folders, at the indexes the found events write
+                string[] reportNames = { "Files", "Folders", "Duplicate Files", "Duplicate Folders", "Pending Files", "Pending Folders" };
+                for (int i = 0; i < reportNames.Length; i++)
+                    _csvWriter[i + 1] = new CSVWriter(FAT16Reader.AllCSVReportDirectoryPath + ConfigurationSettings.GetDateTimeForReports() + " " + CurrentPartitionInfo.PartitionLabel + " - Scan Report(" + reportNames[i] + ").csv");
                 operationResult = true;
             }
 

@@ -78,6 +78,19 @@ namespace Security.Tests
 
             host.Scan(ScanType.NormalScan);
             Assert.Equal(TestImages.Content("Big.bin"), host.Read(host.File(Root("gpt.vhdx", "exFAT") + @"\Docs\Sub\Big.bin"), true));
+
+            // The exFAT root directory read from the cluster the settings give, 2 by default, where it is on this disk.
+            Host.Setting("IsExFATRootDirectoryStartClusterSet", "true");
+            try
+            {
+                Host set = Host.OpenVhdx(TestImages.PathOf("gpt.vhdx"));
+                set.Scan(ScanType.NormalScan);
+                Assert.Equal(TestImages.Content("Big.bin"), set.Read(set.File(Root("gpt.vhdx", "exFAT") + @"\Docs\Sub\Big.bin"), true));
+            }
+            finally
+            {
+                Host.Setting("IsExFATRootDirectoryStartClusterSet", null);
+            }
         }
 
         [Fact]
@@ -113,6 +126,7 @@ namespace Security.Tests
                 Assert.True(host.File(Root("mbr-dynamic.vhdx", fileSystem) + @"\Gone.txt").Deleted);
             Assert.DoesNotContain(host.Files, f => f.FolderPath == Root("mbr-dynamic.vhdx", "NTFS") + @"\Gone.txt");
             Assert.Equal(host.Folders.Count, ((VHDXReader)host.Reader)._DALInstance.getAllFoldersFromDatabase().Tables[0].Rows.Count);
+            Assert.Contains(host.Files, f => f.FolderPath == Root("mbr-dynamic.vhdx", "exFAT") + @"\A longer name, second.txt");
         }
 
         [Fact]
@@ -157,6 +171,7 @@ namespace Security.Tests
                     Assert.Equal(TestImages.Content(name), host.Read(file, true));
                     Assert.Equal(TestImages.Content(name), host.Read(file, false));
                 }
+            Assert.Equal(TestImages.Content("Frag.bin"), host.Read(host.File(Root(image, "exFAT") + @"\Docs\Sub\Frag.bin"), true));
             Assert.True(host.File(Root(image, "NTFS") + @"\ReadMe.txt").IsDataResident);
             Assert.False(host.File(Root(image, "NTFS") + @"\Docs\Sub\Big.bin").IsDataResident);
         }
@@ -169,7 +184,10 @@ namespace Security.Tests
             SysFile gone = host.File(Root("mbr-dynamic.vhdx", "NTFS") + @"\Gone.txt");
             Assert.True(gone.Deleted);
             Assert.Equal(TestImages.Content("Gone.txt"), host.Read(gone, true));
-            Assert.Equal(TestImages.Content("Notes.txt"), host.Read(host.File(Root("mbr-dynamic.vhdx", "exFAT") + @"\Docs\Notes.txt"), true));
+            string exFAT = Root("mbr-dynamic.vhdx", "exFAT");
+            Assert.Equal(TestImages.Content("Notes.txt"), host.Read(host.File(exFAT + @"\Docs\Notes.txt"), true));
+            Assert.Contains(host.Files, f => f.FolderPath == exFAT + @"\A longer name, second.txt");
+            Assert.Equal(TestImages.Content("carved.bmp"), host.Read(host.Files.Single(f => f.FolderPath.StartsWith(exFAT + @"\Raw Files\BMP\")), true));
 
             Host old = Host.OpenVhdx(TestImages.PathOf("mbr-dynamic.vhdx"));
             ((VHDXReader)old.Reader).Scan_old(new FSReaderScanParams(ScanType.FormattedScan, false, Path.GetFullPath("Temp")));
@@ -238,21 +256,25 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void WritesTheFailedItemsReportOfAnExFATPartitionWhenAsked()
+        public void WritesTheReportsOfAnExFATPartitionWhenAsked()
         {
             Host.Setting("IsErrorReportsGenerated", "true");
+            Host.Setting("IsCSVReportGeneratedForexFAT", "true");
             try
             {
-                Host.OpenVhdx(TestImages.PathOf("mbr-dynamic.vhdx"));
+                Host.OpenVhdx(TestImages.PathOf("mbr-dynamic.vhdx")).Scan(ScanType.NormalScan);
             }
             finally
             {
                 Host.Setting("IsErrorReportsGenerated", null);
+                Host.Setting("IsCSVReportGeneratedForexFAT", null);
             }
 
             string[] reports = Directory.GetFiles("Reports", "*Scan Report(Failed Items).csv");
             Assert.NotEmpty(reports);
             Assert.All(reports, r => Assert.Equal("Name , Path , Message", File.ReadLines(r).First()));
+            string folders = Directory.GetFiles("Reports", "*Scan Report(Folders).csv").Single();
+            Assert.Contains("Docs," + Root("mbr-dynamic.vhdx", "exFAT") + @"\Docs,", File.ReadLines(folders));
         }
 
         [Fact]

@@ -38,7 +38,22 @@ ntfs() { # ntfs LABEL SIZE_MIB IMAGE
 exfat() { # exfat LABEL SIZE_MIB IMAGE
     rm -f "$3"; truncate -s "$2M" "$3"; mkfs.exfat -L "$1" "$3" >/dev/null
     local loop; loop=$(losetup -f --show "$3")
-    mkdir -p mnt; mount.exfat-fuse "$loop" mnt; populate mnt; umount mnt; losetup -d "$loop"
+    mkdir -p mnt; mount.exfat-fuse "$loop" mnt
+    # The root's first 4 KiB cluster (128 entries, 3 the volume's) ends with the last name entry of a long name;
+    # its second holds Old, whose two folder trees are deleted, and ends with two entries of Docs, which ends in the third.
+    for i in $(seq 101 139); do touch "mnt/R$i"; done
+    touch "mnt/A longer name, first.txt" "mnt/A longer name, second.txt"
+    mkdir -p mnt/Old/Trip1/Photos/Day1 mnt/Old/Trip2/Photos/Day1
+    for i in $(seq 140 180); do touch "mnt/R$i"; done
+    # Docs starts with Bad.txt, deleted below, and Sub with Frag.bin, whose two clusters have Spacer.txt's between them.
+    mkdir -p mnt/Docs; echo bad > mnt/Docs/Bad.txt; mkdir mnt/Docs/Sub
+    head -c 4096 files/Big.bin > mnt/Docs/Sub/Frag.bin; sync; echo spacer > mnt/Docs/Sub/Spacer.txt; sync
+    tail -c 4096 files/Big.bin >> mnt/Docs/Sub/Frag.bin; cat mnt/Docs/Sub/Frag.bin > files/Frag.bin
+    populate mnt
+    rm -r mnt/Old/Trip1 mnt/Old/Trip2; touch mnt/Old/a mnt/Old/b; rm mnt/Docs/Bad.txt
+    umount mnt; losetup -d "$loop"
+    # Bad.txt's deleted entry loses its dates (month 0).
+    python3 -c "import sys; b = bytearray(open(sys.argv[1], 'rb').read()); i = b.index('Bad.txt'.encode('utf-16-le')) - 66; b[i + 8:i + 20] = bytes(12); open(sys.argv[1], 'wb').write(b)" "$3"
 }
 
 place() { # place IMAGE DISK START_MIB
@@ -69,7 +84,21 @@ dd if=files/boundary.bin of=disk.raw bs=4096 seek=8192 conv=notrunc status=none
 cp disk.raw lost.raw
 sfdisk -q --delete lost.raw 2
 
-# GPT disk: FAT32, NTFS and exFAT.
+# GPT disk: FAT32, NTFS and exFAT, the exFAT volume's root directory at cluster 2 (swapped with its allocation bitmap).
+python3 - <<'PYTHON'
+import struct
+b = bytearray(open('exfat.img', 'rb').read())
+fat, heap, root = (struct.unpack_from('<I', b, o)[0] for o in (80, 88, 96))
+sector, cluster = 1 << b[108], 1 << (b[108] + b[109])
+at = lambda c: heap * sector + (c - 2) * cluster
+entry = lambda c: fat * sector + 4 * c
+b[at(2):at(3)], b[at(root):at(root + 1)] = b[at(root):at(root + 1)], b[at(2):at(3)]
+b[entry(2):entry(3)], b[entry(root):entry(root + 1)] = b[entry(root):entry(root + 1)], b[entry(2):entry(3)]
+struct.pack_into('<I', b, 96, 2)
+assert b[at(2) + 32] == 0x81  # the bitmap's directory entry, the root's second
+struct.pack_into('<I', b, at(2) + 32 + 20, root)
+open('exfat2.img', 'wb').write(b)
+PYTHON
 truncate -s 80M gpt.raw
 sfdisk -q gpt.raw <<SFDISK
 label: gpt
@@ -77,7 +106,7 @@ start=$(mib 1), size=$(mib 40), type=EBD0A0A2-B9E5-4433-87C0-68B6B72699C7, name=
 start=$(mib 41), size=$(mib 16), type=EBD0A0A2-B9E5-4433-87C0-68B6B72699C7, name=Second
 start=$(mib 57), size=$(mib 16), type=EBD0A0A2-B9E5-4433-87C0-68B6B72699C7, name=Third
 SFDISK
-place fat32.img gpt.raw 1; place ntfs.img gpt.raw 41; place exfat.img gpt.raw 57
+place fat32.img gpt.raw 1; place ntfs.img gpt.raw 41; place exfat2.img gpt.raw 57
 
 # A FAT32 disk whose recycle bin holds a $R file and the $I file that names its original path (at byte 24).
 fat 32 RECYCLEVOL 40 recycle.img 2C3D4E5F
@@ -119,6 +148,8 @@ truncate -s 8M raw.raw
 dd if=files/carved.sqlite of=raw.raw bs=4096 seek=256 conv=notrunc status=none
 dd if=files/carved.bmp of=raw.raw bs=4096 seek=1024 conv=notrunc status=none
 dd if=files/carved.mp3 of=raw.raw bs=4096 seek=1536 conv=notrunc status=none
+# The BMP picture in the free space of the MBR disk's exFAT volume, 12 MiB into it.
+dd if=files/carved.bmp of=disk.raw bs=1M seek=85 conv=notrunc status=none
 
 qemu-img convert -f raw -O vhdx disk.raw mbr-dynamic.vhdx
 qemu-img create -q -f vhdx -o subformat=fixed mbr-fixed.vhdx 96M # all blocks in order, as a fixed VHDX is laid out
