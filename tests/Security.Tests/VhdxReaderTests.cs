@@ -79,6 +79,19 @@ namespace Security.Tests
 
             host.Scan(ScanType.NormalScan);
             Assert.Equal(TestImages.Content("Big.bin"), host.Read(host.File(Root("gpt.vhdx", "exFAT") + @"\Docs\Sub\Big.bin"), true));
+
+            // The exFAT root directory read from the cluster the settings give, 2 by default, where it is on this disk.
+            Host.Setting("IsExFATRootDirectoryStartClusterSet", "true");
+            try
+            {
+                Host set = Host.OpenVhdx(TestImages.PathOf("gpt.vhdx"));
+                set.Scan(ScanType.NormalScan);
+                Assert.Equal(TestImages.Content("Big.bin"), set.Read(set.File(Root("gpt.vhdx", "exFAT") + @"\Docs\Sub\Big.bin"), true));
+            }
+            finally
+            {
+                Host.Setting("IsExFATRootDirectoryStartClusterSet", null);
+            }
         }
 
         [Fact]
@@ -115,6 +128,7 @@ namespace Security.Tests
             Assert.DoesNotContain(host.Files, f => f.FolderPath == Root("mbr-dynamic.vhdx", "NTFS") + @"\Gone.txt");
             Assert.Equal(new DateTime(2020, 1, 1, 10, 0, 30), host.File(Root("mbr-dynamic.vhdx", "FAT32") + @"\ReadMe.txt").Modified);
             Assert.Equal(host.Folders.Count, ((VHDXReader)host.Reader)._DALInstance.getAllFoldersFromDatabase().Tables[0].Rows.Count);
+            Assert.Contains(host.Files, f => f.FolderPath == Root("mbr-dynamic.vhdx", "exFAT") + @"\A longer name, second.txt");
         }
 
         [Fact]
@@ -159,6 +173,7 @@ namespace Security.Tests
                     Assert.Equal(TestImages.Content(name), host.Read(file, true));
                     Assert.Equal(TestImages.Content(name), host.Read(file, false));
                 }
+            Assert.Equal(TestImages.Content("Frag.bin"), host.Read(host.File(Root(image, "exFAT") + @"\Docs\Sub\Frag.bin"), true));
             Assert.True(host.File(Root(image, "NTFS") + @"\ReadMe.txt").IsDataResident);
             Assert.False(host.File(Root(image, "NTFS") + @"\Docs\Sub\Big.bin").IsDataResident);
         }
@@ -171,7 +186,10 @@ namespace Security.Tests
             SysFile gone = host.File(Root("mbr-dynamic.vhdx", "NTFS") + @"\Gone.txt");
             Assert.True(gone.Deleted);
             Assert.Equal(TestImages.Content("Gone.txt"), host.Read(gone, true));
-            Assert.Equal(TestImages.Content("Notes.txt"), host.Read(host.File(Root("mbr-dynamic.vhdx", "exFAT") + @"\Docs\Notes.txt"), true));
+            string exFAT = Root("mbr-dynamic.vhdx", "exFAT");
+            Assert.Equal(TestImages.Content("Notes.txt"), host.Read(host.File(exFAT + @"\Docs\Notes.txt"), true));
+            Assert.Contains(host.Files, f => f.FolderPath == exFAT + @"\A longer name, second.txt");
+            Assert.Equal(TestImages.Content("carved.bmp"), host.Read(host.Files.Single(f => f.FolderPath.StartsWith(exFAT + @"\Raw Files\BMP\")), true));
             // Entries with no creation date, and those after them, are listed too
             Assert.Equal(TestImages.Content("Notes.txt"), host.Read(host.File(Root("mbr-dynamic.vhdx", "FAT32") + @"\Docs\Notes.txt"), true));
             Assert.False(host.File(Root("mbr-dynamic.vhdx", "FAT32") + @"\Docs\Sub\Big.bin").Deleted);
@@ -256,7 +274,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void WritesTheFailedItemsReportsAndTheFAT32ReportsWhenAsked()
+        public void WritesTheFailedItemsReportsAndTheFAT32AndExFATReportsWhenAsked()
         {
             Host.Setting("IsErrorReportsGenerated", "true");
             try
@@ -266,6 +284,7 @@ namespace Security.Tests
                 Assert.Contains(host.Files, f => f.FolderPath == Root("mbr-dynamic.vhdx", "FAT32") + @"\Docs\Notes.txt");
 
                 Host.Setting("IsCSVReportGeneratedForFAT32", "true");
+                Host.Setting("IsCSVReportGeneratedForexFAT", "true");
                 host = Host.OpenVhdx(TestImages.PathOf("mbr-dynamic.vhdx"));
                 host.Scan(ScanType.NormalScan);
                 AssertEveryVolumeListed(host, "mbr-dynamic.vhdx");
@@ -274,8 +293,11 @@ namespace Security.Tests
             {
                 Host.Setting("IsErrorReportsGenerated", null);
                 Host.Setting("IsCSVReportGeneratedForFAT32", null);
+                Host.Setting("IsCSVReportGeneratedForexFAT", null);
             }
             Assert.Contains(Directory.GetFiles("Reports", "* - AllFiles*.csv"), r => File.ReadAllText(r).Contains(Root("mbr-dynamic.vhdx", "FAT32") + @"\Docs\Sub\Big.bin"));
+            string folders = Directory.GetFiles("Reports", "*Scan Report(Folders).csv").Single();
+            Assert.Contains("Docs," + Root("mbr-dynamic.vhdx", "exFAT") + @"\Docs,", File.ReadLines(folders));
 
             string[] reports = Directory.GetFiles("Reports", "*Scan Report(Failed Items).csv");
             Assert.NotEmpty(reports);
