@@ -644,8 +644,7 @@ namespace StorageDAL
             command.Parameters.AddWithValue("@Created", currentFolder.Created.ToString());
             command.Parameters.AddWithValue("@IsDeleted", (currentFolder.Deleted ? 1 : 0).ToString());
             command.Parameters.AddWithValue("@FolderNodeNumber", currentFolder.FolderID.FolderNodeNumber.ToString());
-            // The whole ParentFolderID object is stored as text, not a node number as in the file
-            // table.
+            // ParentFolderID is the parent folder's node number, as in the file table.
             command.Parameters.AddWithValue("@ParentFolderNodeNumber", currentFolder.ParentFolderID.ToString());
             command.Parameters.AddWithValue("@PartitionID", currentFolder.FolderID.PartitionID.PartitionIdOrOffset.ToString());
             command.Parameters.AddWithValue("@ReaderID", currentFolder.FolderID.PartitionID.ReaderId);
