@@ -80,6 +80,15 @@ namespace PrinoVex.VHDStorage
             }
         }
 
+        // The root directory's first cluster: the settings' one when set, else the volume boot record's.
+        private uint RootDirectoryCluster
+        {
+            get
+            {
+                return (uint)(ConfigurationSettings.IsExFATRootDirectoryStartClusterSet ? ConfigurationSettings.ExFATRootDirectoryStartCluster : _volumeBootRecord.Value.RootDirectoryFirstCluster);
+            }
+        }
+
         public PartitionInfo GetPartitionInfo(byte[] p_btBootSector, long p_lngRelativeOffset)
         {
             return _currentPartitionInfo;
@@ -376,10 +385,7 @@ namespace PrinoVex.VHDStorage
                 if (operationResult)
                 {
                     // the cluster heap starts at cluster 2
-                    long rootDirectory = _volumeBootRecord.Value.RootDirectoryFirstCluster - 2;
-
-                    if (ConfigurationSettings.IsExFATRootDirectoryStartClusterSet)
-                        rootDirectory = ConfigurationSettings.ExFATRootDirectoryStartCluster - 2;
+                    long rootDirectory = RootDirectoryCluster - 2L;
 
                     rootDirectoryOffset = rootDirectoryOffset + (_currentPartitionInfo.Offset + (rootDirectory * _currentPartitionInfo.BytesPerCluster));
                 }
@@ -861,7 +867,7 @@ namespace PrinoVex.VHDStorage
 
                 if (operationResult)
                 {
-                    operationResult = ReadAllEntries(ref buffer, 0, (uint)(ConfigurationSettings.IsExFATRootDirectoryStartClusterSet ? ConfigurationSettings.ExFATRootDirectoryStartCluster : _volumeBootRecord.Value.RootDirectoryFirstCluster));
+                    operationResult = ReadAllEntries(ref buffer, 0, RootDirectoryCluster);
                 }
             }
 
@@ -1743,7 +1749,7 @@ namespace PrinoVex.VHDStorage
                     operationResult = CreateOrphanFolder(rootDirectoryDiskOffset);
                     if (operationResult)
                     {
-                        operationResult = ReadAllEntriesFormattedScan(ref buffer, rootDirectoryDiskOffset, (uint)(ConfigurationSettings.IsExFATRootDirectoryStartClusterSet ? ConfigurationSettings.ExFATRootDirectoryStartCluster : _volumeBootRecord.Value.RootDirectoryFirstCluster));
+                        operationResult = ReadAllEntriesFormattedScan(ref buffer, rootDirectoryDiskOffset, RootDirectoryCluster);
                     }
                 }
             }
